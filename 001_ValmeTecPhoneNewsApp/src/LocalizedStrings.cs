@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using ValmeTec.Phone.Common;
+using ValmeTec.Phone.NewsApp.Resources;
+
+namespace ValmeTec.Phone.NewsApp
+{
+    /// <summary>
+    /// Exposes the app resources through one shared instance that XAML bindings can reference.
+    /// </summary>
+    public class LocalizedStrings
+    {
+        private static AppResources _localizedResources = new AppResources();
+
+        public static AppResources LocalizedResources { get { return _localizedResources; } }
+    }
+}

@@ -1,0 +1,91 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using ValmeTec.Phone.Pages.Views;
+using ValmeTec.Phone.NewsApp.ViewModels;
+using ValmeTec.Phone.Common.ViewModels;
+using System.Globalization;
+using ValmeTec.Phone.Common.Resources;
+
+namespace ValmeTec.Phone.NewsApp.Pages
+{
+    /// <summary>
+    /// First Run Experience Screen for News
+    /// </summary>
+    public partial class ApolloFREPage : CommonBasePage
+    {
+        public ApolloFREPage()
+        {
+            InitializeComponent();
+            // Opts this page out of the home app bar button, so a first-run screen offers no
+            // shortcut home.
+            this.homeAppBarButtonOptout = true;
+        }
+
+        #region CommonBasePage Virtual Method
+
+        public override string GetImpressionContext()
+        {
+            // Reports the same "/FRESecondPage" context as that page, so usage tracking counts
+            // both screens as one.
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "/FRESecondPage");
+        }
+
+        public override string GetImpressionType()
+        {
+            return "FRESecondPage";
+        }
+
+        /// <summary>
+        /// This page shows no single content item, so the content id is empty.
+        /// </summary>
+        public override string GetContentViewContentId()
+        {
+            return string.Empty;
+        }
+
+        public override string GetContentViewType()
+        {
+            return "FRESecondPage";
+        }
+
+        #endregion
+
+        #region Overriden methods
+
+        /// <summary>
+        /// Method to initialize the data context for the page
+        /// Has to be called for pages inheriting from CommonBasePage
+        /// Make sure to call base.InitializeDataContext
+        /// </summary>
+        protected override void InitializeDataContext()
+        {
+            base.InitializeDataContext();
+            // Uses the same view model as FRESecondPage; set after the base call so the base setup
+            // cannot replace it.
+            this.DataContext = new NewsFRESecondPage();
+        }
+        #endregion
+
+        private void LearnMoreButton_Tap(object sender, GestureEventArgs e)
+        {
+            // The box has only a left button, so dismissing it is the single choice; it is built
+            // anew on each tap.
+            CustomMessageBox messageBox = new CustomMessageBox()
+            {
+                Caption = CommonResources.FRELearnMore,
+                Message = CommonResources.MessageNewsNotification,
+                LeftButtonContent = CommonResources.LabelDismiss
+            };
+
+            messageBox.Show();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace BackgroundServices.UI
+{
+    /// <summary>
+    /// LockScreen is listed alongside the tile sizes as its own size.
+    /// </summary>
+    public enum UIElementSize
+    {
+        Small,
+        Medium,
+        Large,
+        LockScreen
+    }
+}
