@@ -8,8 +8,8 @@ using BackgroundServices.TileManagement;
 using Microsoft.Phone.Shell;
 using Windows.Storage;
 using BackgroundServices.Utils;
+using System.Net;
 using System.Net.Http;
-using BackgroundServices.UI;
 using System.Threading;
 
 namespace BackgroundServices
@@ -167,7 +167,7 @@ namespace BackgroundServices
                 {
                     // This must match the folder WriteOneTileUIElementAsJpegToDisk writes to:
                     // root, then "HERO_BACK", then the file name.
-                    var mediumHeadlinePath = string.Format("{0}\\{1}\\{2}", TileConfigConstants.TileImageRootDir, "HERO_BACK", imageFileName);
+                    var mediumHeadlinePath = string.Format("{0}/{1}/{2}", TileConfigConstants.TileImageRootDir, "HERO_BACK", imageFileName);
                     Uri mediumHeadlineUri = new Uri(string.Format("{0}{1}", TileConfigConstants.StorageScheme, mediumHeadlinePath));
 
                     // The tile is updated only when the rendered file really exists on disk, so it

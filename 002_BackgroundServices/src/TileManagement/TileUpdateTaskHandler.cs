@@ -1,8 +1,6 @@
 using System.Security;
 using BackgroundServices.TileManagement;
-using System.Windows.Media.Effects;
 using System.Windows.Controls;
-using BackgroundServices.Source.Util;
 using System.Windows.Threading;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Shell;

@@ -1,7 +1,5 @@
 using BackgroundServices.Utils;
-using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
-using System.Device.Location;
 using System.IO.IsolatedStorage;
 
 namespace BackgroundServices.TileMgmt

@@ -59,7 +59,8 @@ namespace BackgroundServices.Utils
 
         /// <summary>
         /// Creates a per-device ID on first use and persists it, so later calls return the same
-        /// value. The file name doubles as the mutex name.
+        /// value. Access is guarded by the named mutex "BG_UUID" (a mutex name
+        /// cannot hold the file's '/').
         /// </summary>
         private static string GetDeviceUUID()
         {
@@ -69,14 +70,14 @@ namespace BackgroundServices.Utils
             var isf = IsolatedStorageFile.GetUserStoreForApplication();
             if (isf.FileExists(filename))
             {
-                uuid = IsolatedStorageHelper.ReadObjectFromFile<string>(filename, filename);
+                uuid = IsolatedStorageHelper.ReadObjectFromFile<string>(filename, "BG_UUID");
             }
             else
             {
                 uuid = DeviceStatus.DeviceName + "_" + ((uint)Guid.NewGuid().GetHashCode()).ToString();
                 // The ID is escaped so that it can be embedded in a URL.
                 uuid = Uri.EscapeDataString(uuid);
-                IsolatedStorageHelper.WriteObjectToFile<string>(filename, uuid, filename);
+                IsolatedStorageHelper.WriteObjectToFile<string>(filename, uuid, "BG_UUID");
             }
 
             return uuid;
