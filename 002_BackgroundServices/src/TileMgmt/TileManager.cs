@@ -74,7 +74,7 @@ namespace BackgroundServices.TileMgmt
                     {
                         string tileId = CommonUtilities.ExtractValueForKey(shellTile.NavigationUri, "tileId");
                         // Tiles whose navigation URI has no tileId key are left untouched.
-                        if (tileId != null)
+                        if (!string.IsNullOrEmpty(tileId))
                         {
                             offlineModeTileUpdater.UpdateTile(tileId);
                         }

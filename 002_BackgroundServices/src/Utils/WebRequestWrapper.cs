@@ -77,6 +77,8 @@ namespace BackgroundServices.Utils
                     responseBytes = null;
 
                     var request = WebRequest.Create(url);
+                    // The phone buffers a response by default; here it has to be asked for.
+                    ((HttpWebRequest)request).AllowReadStreamBuffering = true;
                     request.BeginGetResponse(new AsyncCallback(ByteResponseCallback), request);
 
                     evt.WaitOne();
@@ -140,8 +142,8 @@ namespace BackgroundServices.Utils
 
                 using (var br = new BinaryReader(res.GetResponseStream()))
                 {
-                    // The length is taken from the stream and cast to int, so this relies on the
-                    // stream reporting its length.
+                    // The length is taken from the stream and cast to int; the buffered response
+                    // stream reports its length.
                     int length = (int)res.GetResponseStream().Length;
                     responseBytes = br.ReadBytes(length);
                 }
