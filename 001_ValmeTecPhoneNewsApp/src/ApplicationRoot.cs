@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Practices.Mobile.ContainerModel;
 using ValmeTec.Phone.Common;

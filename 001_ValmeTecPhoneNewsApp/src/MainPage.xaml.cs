@@ -1,5 +1,4 @@
 using ValmeTec.Phone.Common;
-using ValmeTec.Phone.Common.Navigation;
 using ValmeTec.Phone.Common.Providers;
 using ValmeTec.Phone.Common.ViewModels;
 using ValmeTec.Phone.Controls;

@@ -3,6 +3,7 @@ using ValmeTec.Phone.Common.Utils;
 using Microsoft.Phone.Shell;
 using System;
 using System.Globalization;
+using System.Net;
 
 namespace ValmeTec.Phone.NewsApp
 {

@@ -43,7 +43,7 @@ namespace ValmeTec.Phone.NewsApp
 
                 ISettingsManager settings = ApplicationRoot.Container.Resolve<ISettingsManager>();
 
-                if (Utilities.Globalization.IsFeatureEnabled("HeroPanel"))
+                if (Platform.Utilities.Globalization.IsFeatureEnabled("HeroPanel"))
                 {
                     string preview = "";
                     QueryService Hero = new QueryService("MarketCMSTodayFeed3_hero");
@@ -95,7 +95,7 @@ namespace ValmeTec.Phone.NewsApp
 
             ManagementService msvc = new ManagementService();
             msvc.Remove(taskName);
-            TileUpdateHelper.SetDefaultTile(TileConfigConstants.PrimaryTileId, TileTemplateType.Default);
+            TileUpdateHelper.SetDefaultTile(TileConfigConstants.PrimaryTileId, TileTemplateType.FLIP);
         }
     }
 }

@@ -17,10 +17,40 @@ namespace System.Windows
 
     public class DependencyObject
     {
+        public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
+    }
+
+    /// <summary>A property an element can bind: the element's property of that name.</summary>
+    public class DependencyProperty
+    {
+        public string Name { get; private set; }
+
+        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, object typeMetadata)
+        {
+            return new DependencyProperty { Name = name };
+        }
+    }
+
+    public class PropertyPath
+    {
+        public PropertyPath(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; private set; }
+    }
+
+    public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+
+    public class RoutedEventArgs : EventArgs
+    {
     }
 
     public class UIElement : DependencyObject
     {
+        public double Opacity { get; set; } = 1;
+
         public void Measure(Size availableSize) { }
 
         public void Arrange(Rect finalRect) { }
@@ -36,6 +66,65 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
         public FlowDirection FlowDirection { get; set; }
+        public string Name { get; set; }
+
+        private readonly Dictionary<DependencyProperty, Data.Binding> bindings = new Dictionary<DependencyProperty, Data.Binding>();
+        private object dataContext;
+
+        public event RoutedEventHandler Loaded;
+
+        /// <summary>The element that holds this one; the data context is inherited from it.</summary>
+        public FrameworkElement Parent { get; set; }
+
+        public object DataContext
+        {
+            get { return dataContext ?? Parent?.DataContext; }
+            set
+            {
+                dataContext = value;
+                OnDataContextChanged();
+            }
+        }
+
+        /// <summary>The elements this one holds.</summary>
+        public virtual IEnumerable<FrameworkElement> LogicalChildren { get { return new FrameworkElement[0]; } }
+
+        /// <summary>Binds the property to the path of the data context, now and whenever the data context changes.</summary>
+        public void SetBinding(DependencyProperty property, Data.Binding binding)
+        {
+            bindings[property] = binding;
+            ApplyBinding(property, binding);
+        }
+
+        /// <summary>What the phone's layout does when the element enters the visual tree.</summary>
+        public void RaiseLoaded()
+        {
+            Loaded?.Invoke(this, new RoutedEventArgs());
+            foreach (var child in LogicalChildren)
+            {
+                child.RaiseLoaded();
+            }
+        }
+
+        private void OnDataContextChanged()
+        {
+            foreach (var binding in bindings)
+            {
+                ApplyBinding(binding.Key, binding.Value);
+            }
+
+            foreach (var child in LogicalChildren)
+            {
+                child.OnDataContextChanged();
+            }
+        }
+
+        private void ApplyBinding(DependencyProperty property, Data.Binding binding)
+        {
+            var source = DataContext;
+            var value = source?.GetType().GetProperty(binding.Path.Path)?.GetValue(source);
+            GetType().GetProperty(property.Name).SetValue(this, value);
+        }
     }
 
     public struct Size
@@ -91,6 +180,13 @@ namespace System.Windows
     public enum TextWrapping { NoWrap, Wrap }
 }
 
+namespace System.Windows.Input
+{
+    public class GestureEventArgs : RoutedEventArgs
+    {
+    }
+}
+
 namespace System.Windows.Threading
 {
     /// <summary>One UI thread: BeginInvoke queues onto it, CheckAccess is true only on it.</summary>
@@ -136,12 +232,112 @@ namespace System.Windows.Threading
     }
 }
 
+namespace System.Windows.Data
+{
+    public class Binding
+    {
+        public PropertyPath Path { get; set; }
+    }
+}
+
 namespace System.Windows.Controls
 {
     public class Panel : FrameworkElement
     {
-        public List<UIElement> Children { get; } = new List<UIElement>();
+        public Panel()
+        {
+            Children = new ElementCollection<UIElement>(this);
+        }
+
+        public ElementCollection<UIElement> Children { get; private set; }
         public Brush Background { get; set; }
+
+        public override IEnumerable<FrameworkElement> LogicalChildren { get { return System.Linq.Enumerable.OfType<FrameworkElement>(Children); } }
+    }
+
+    /// <summary>A list of elements whose parent is their holder.</summary>
+    public class ElementCollection<T> : System.Collections.ObjectModel.Collection<T>
+    {
+        private readonly FrameworkElement owner;
+
+        public ElementCollection(FrameworkElement owner)
+        {
+            this.owner = owner;
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            var element = item as FrameworkElement;
+            if (element != null)
+            {
+                element.Parent = owner;
+            }
+        }
+    }
+
+    public class Grid : Panel
+    {
+    }
+
+    public class UserControl : FrameworkElement
+    {
+        private UIElement content;
+
+        public UIElement Content
+        {
+            get { return content; }
+            set
+            {
+                content = value;
+                var element = value as FrameworkElement;
+                if (element != null)
+                {
+                    element.Parent = this;
+                }
+            }
+        }
+
+        public override IEnumerable<FrameworkElement> LogicalChildren { get { return System.Linq.Enumerable.OfType<FrameworkElement>(new[] { Content }); } }
+    }
+
+    public class Button : FrameworkElement
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(Input.ICommand), typeof(Button), null);
+
+        public object Content { get; set; }
+        public Input.ICommand Command { get; set; }
+
+        public event EventHandler<Input.GestureEventArgs> Tap;
+
+        /// <summary>What a tap on the phone does: the Tap handlers, then the command.</summary>
+        public void PerformTap()
+        {
+            Tap?.Invoke(this, new Input.GestureEventArgs());
+            if (Command != null && Command.CanExecute(null))
+            {
+                Command.Execute(null);
+            }
+        }
+    }
+
+    public class CheckBox : FrameworkElement
+    {
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(CheckBox), null);
+
+        public bool? IsChecked { get; set; }
+    }
+
+    public class SelectionChangedEventArgs : RoutedEventArgs
+    {
+        public SelectionChangedEventArgs(System.Collections.IList removedItems, System.Collections.IList addedItems)
+        {
+            RemovedItems = removedItems;
+            AddedItems = addedItems;
+        }
+
+        public System.Collections.IList RemovedItems { get; private set; }
+        public System.Collections.IList AddedItems { get; private set; }
     }
 
     public class StackPanel : Panel

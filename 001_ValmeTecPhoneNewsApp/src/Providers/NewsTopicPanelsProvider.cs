@@ -38,7 +38,7 @@ namespace ValmeTec.Phone.NewsApp.Providers
             Container container = ApplicationService.Container;
             // Panels follow the order the topics provider returns. If there are no topics, the
             // page has no panels.
-            List<Topic> topics = await topicsProvider.GetTopics(this.navigation);
+            List<Topic> topics = await topicsProvider.GetTopics(this.navigation, NetworkOptions.None);
 
             foreach (Topic topic in topics)
             {

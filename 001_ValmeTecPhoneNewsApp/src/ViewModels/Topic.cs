@@ -1,7 +1,6 @@
 namespace ValmeTec.Phone.NewsApp.ViewModels
 {
     using ValmeTec.Phone.Common;
-    using ValmeTec.Phone.Common.Behavior;
     using ValmeTec.Phone.Common.Networking;
     using ValmeTec.Phone.Common.Settings;
     using ValmeTec.Phone.Common.Utils;
@@ -13,9 +12,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
     using System.Net;
     using System.Windows;
     using Microsoft.Phone.Shell;
-    using Microsoft.Phone.Tasks;
     using ValmeTec.Phone.NewsApp.Resources;
-    using ValmeTec.Phone.Common.Collections;
 
     /// <summary>
     /// A news topic that navigates to a news page and tracks whether it is pinned to the start

@@ -1,7 +1,6 @@
 using ValmeTec.Phone.Common;
 using ValmeTec.Phone.Common.Providers;
 using ValmeTec.Phone.Controls;
-using ValmeTec.Phone.NewsApp.Backgrounds;
 using ValmeTec.Phone.NewsApp.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using ValmeTec.Phone.Controls;
 using ValmeTec.Phone.NewsApp.Providers;
 using ValmeTec.Phone.NewsApp.Resources;
 using Microsoft.Phone.Shell;
-using Microsoft.Practices.Mobile.CompositeUI;
 using Newtonsoft.Json;
 using Platform.Configuration;
 using Platform.Globalization;

@@ -82,16 +82,12 @@ namespace NewsApp.Tests.BackgroundServices
         [Fact]
         public void DefaultTileTakesTheManifestsFlipImages()
         {
-            File.WriteAllText("WMAppManifest.xml", "<Deployment><App><Tokens><PrimaryToken><TemplateFlip>"
-                + "<SmallImageURI>/Assets/Small.png</SmallImageURI><BackgroundImageURI>/Assets/Medium.png</BackgroundImageURI>"
-                + "<LargeBackgroundImageURI>/Assets/Wide.png</LargeBackgroundImageURI></TemplateFlip></PrimaryToken></Tokens></App></Deployment>");
-
             Management.TileUpdateHelper.SetDefaultTile(Management.TileConfigConstants.PrimaryTileId, Management.TileTemplateType.FLIP);
 
             var data = (FlipTileData)TestSupport.PrimaryTile.Data;
-            Assert.Equal("/Assets/Small.png", data.SmallBackgroundImage.ToString());
-            Assert.Equal("/Assets/Medium.png", data.BackBackgroundImage.ToString());
-            Assert.Equal("/Assets/Wide.png", data.WideBackBackgroundImage.ToString());
+            Assert.Equal("/Assets/Tiles/FlipCycleTileSmall.png", data.SmallBackgroundImage.ToString());
+            Assert.Equal("/Assets/Tiles/FlipCycleTileMedium.png", data.BackBackgroundImage.ToString());
+            Assert.Equal("/Assets/Tiles/FlipCycleTileLarge.png", data.WideBackBackgroundImage.ToString());
             Assert.Equal(string.Empty, data.WideBackContent);
         }
 

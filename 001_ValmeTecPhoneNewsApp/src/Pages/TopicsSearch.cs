@@ -8,7 +8,6 @@ namespace ValmeTec.Phone.NewsApp
     using System.Windows.Navigation;
     using System.Windows.Controls;
     using System.ComponentModel;
-    using ValmeTec.Phone.Common.DataModels;
     using ValmeTec.Phone.Common.Resources;
     using ValmeTec.Phone.Common.Utils;
     using ValmeTec.Phone.Common.ViewModels;
@@ -20,8 +19,6 @@ namespace ValmeTec.Phone.NewsApp
     using ValmeTec.Phone.Common.Providers;
     using ValmeTec.Phone.Common;
     using ValmeTec.Phone.Pages.Views;
-    using ValmeTec.Phone.Services.Network;
-    using ValmeTec.Phone.Common.Telemetry;
     using Newtonsoft.Json.Linq;
     /// <summary>
     /// The search page for toppics.
