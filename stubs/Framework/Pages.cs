@@ -2,6 +2,7 @@
 // application bar wrappers, the search control and the common texts.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -99,9 +100,25 @@ namespace ValmeTec.Phone.Controls
     {
     }
 
-    /// <summary>A panorama of the panels of its data context's Panels.</summary>
+    /// <summary>
+    /// A panorama of the panels of its data context's Panels: once loaded, it loads each panel (a
+    /// virtualized one is realized) and raises PanelLoaded; Select is the user's swipe.
+    /// </summary>
     public class VirtualizedPanorama : Panorama
     {
+        private readonly HashSet<object> loadedPanels = new HashSet<object>();
+        private INotifyCollectionChanged panels;
+        private bool isLoaded;
+
+        public VirtualizedPanorama()
+        {
+            Loaded += (sender, e) =>
+            {
+                isLoaded = true;
+                LoadPanels();
+            };
+        }
+
         public List<object> Items { get; } = new List<object>();
 
         public event EventHandler<int> PanelLoaded;
@@ -110,7 +127,67 @@ namespace ValmeTec.Phone.Controls
 
         public object GetVirtualItemViewModel(int index)
         {
-            return index >= 0 && index < Items.Count ? Items[index] : null;
+            return index >= 0 && index < Items.Count ? ((FrameworkElement)Items[index]).DataContext : null;
+        }
+
+        public void Select(int index)
+        {
+            var removed = Items[SelectedIndex];
+            SelectedIndex = index;
+            DataContext.GetType().GetProperty("SelectedPanelIndex")?.SetValue(DataContext, index);
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new[] { removed }, new[] { Items[index] }));
+        }
+
+        protected override void OnDataContextChanged()
+        {
+            base.OnDataContextChanged();
+            if (panels != null)
+            {
+                panels.CollectionChanged -= OnPanelsChanged;
+            }
+
+            panels = DataContext?.GetType().GetProperty("Panels")?.GetValue(DataContext) as INotifyCollectionChanged;
+            if (panels != null)
+            {
+                panels.CollectionChanged += OnPanelsChanged;
+            }
+
+            OnPanelsChanged(this, null);
+        }
+
+        private void OnPanelsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Items.Clear();
+            foreach (var panel in (panels as System.Collections.IEnumerable ?? new object[0]))
+            {
+                Items.Add(new FrameworkElement { DataContext = panel });
+            }
+
+            if (isLoaded)
+            {
+                LoadPanels();
+            }
+        }
+
+        private void LoadPanels()
+        {
+            for (int index = 0; index < Items.Count; index++)
+            {
+                var panel = GetVirtualItemViewModel(index);
+                if (loadedPanels.Add(panel))
+                {
+                    if (panel is IVirtualized)
+                    {
+                        ((IVirtualized)panel).Realize();
+                    }
+                    else
+                    {
+                        (panel as Common.ViewModels.IPanelViewModel)?.PanelLoad();
+                    }
+
+                    PanelLoaded?.Invoke(panel, index);
+                }
+            }
         }
     }
 

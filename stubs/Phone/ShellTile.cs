@@ -34,15 +34,19 @@ namespace Microsoft.Phone.Shell
             }
         }
 
+        /// <summary>When the last Update came.</summary>
+        public DateTime Updated { get; private set; }
+
         public void Update(ShellTileData data)
         {
             Data = data;
+            Updated = DateTime.Now;
         }
 
         /// <summary>The navigation uri, then each property of the tile's data that is set.</summary>
         public override string ToString()
         {
-            var text = NavigationUri + (Data == null ? " (no data)" : " " + Data.GetType().Name);
+            var text = NavigationUri + (Data == null ? " (no data)" : " " + Data.GetType().Name + (Updated == default(DateTime) ? string.Empty : ", updated " + Updated.ToString("HH:mm:ss.fff")));
             foreach (var property in Data == null ? new PropertyInfo[0] : Data.GetType().GetProperties())
             {
                 var value = property.GetValue(Data);

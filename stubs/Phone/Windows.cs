@@ -106,7 +106,7 @@ namespace System.Windows
             }
         }
 
-        private void OnDataContextChanged()
+        protected virtual void OnDataContextChanged()
         {
             foreach (var binding in bindings)
             {
