@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Navigation;
+using Microsoft.Phone.Shell;
 
 namespace System.Windows
 {
@@ -19,6 +20,7 @@ namespace System.Windows
         public Application()
         {
             Current = this;
+            PhoneApplicationService.Current = new PhoneApplicationService();
             foreach (var name in new[] { "PhoneBackgroundBrush", "PhoneAccentBrush", "PhoneRadioCheckBoxPressedBrush", "PhoneRadioCheckBoxCheckBrush", "PhoneRadioCheckBoxBorderBrush", "PhoneTextBoxEditBackgroundBrush", "PhoneTextBoxEditBorderBrush", "PhoneTextBoxReadOnlyBrush" })
             {
                 Resources[name] = new SolidColorBrush(Colors.Black);
@@ -99,9 +101,6 @@ namespace Microsoft.Phone.Controls
 
         public IEnumerable<Uri> BackStack { get { return backStack.Select(entry => entry.Key); } }
 
-        /// <summary>The assembly whose embedded .xaml files declare the pages.</summary>
-        public static Assembly PageAssembly { get; set; }
-
         public bool Navigate(Uri source)
         {
             var mapped = UriMapper == null ? source : UriMapper.MapUri(source);
@@ -143,7 +142,7 @@ namespace Microsoft.Phone.Controls
         private static object CreatePage(Uri uri)
         {
             var path = uri.OriginalString.Split('?')[0].TrimStart('/');
-            var assembly = PageAssembly ?? Assembly.GetEntryAssembly();
+            var assembly = Application.Current.GetType().Assembly;
             var resource = assembly.GetManifestResourceNames().FirstOrDefault(name => string.Equals(name, path, StringComparison.OrdinalIgnoreCase));
             if (resource == null)
             {
@@ -215,7 +214,8 @@ namespace Microsoft.Phone.Shell
     /// <summary>The application's lifetime events, raised by the phone.</summary>
     public class PhoneApplicationService
     {
-        public static PhoneApplicationService Current { get; } = new PhoneApplicationService();
+        /// <summary>The lifetime events of the current application (each application declares its own).</summary>
+        public static PhoneApplicationService Current { get; internal set; }
 
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;

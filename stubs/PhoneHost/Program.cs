@@ -6,12 +6,12 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
+using Stubs;
 using Stubs.FeedServer;
 using ValmeTec.Phone.Common;
 using ValmeTec.Phone.Common.ViewModels;
@@ -27,22 +27,12 @@ namespace PhoneHost
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             var server = FeedServer.Start(FeedServer.ConfiguredPort);
             Environment.SetEnvironmentVariable("NEWS_FEED_SERVER", server.BaseUrl);
-            PhoneApplicationFrame.PageAssembly = typeof(ValmeTec.Phone.NewsApp.App).Assembly;
 
             var launchUri = args.FirstOrDefault(arg => arg != "--agent")
                 ?? "/" + (string)XDocument.Load("WMAppManifest.xml").Descendants("DefaultTask").First().Attribute("NavigationPage");
-            ValmeTec.Phone.NewsApp.App app = null;
-            OnUiThread(() =>
-            {
-                app = new ValmeTec.Phone.NewsApp.App();
-                PhoneApplicationService.Current.RaiseLaunching();
-                app.RootFrame.Navigate(new Uri(launchUri, UriKind.Relative));
-                (app.RootFrame.Content as FrameworkElement)?.RaiseLoaded();
-            });
-
-            var page = app.RootFrame.Content as CommonBasePage;
-            WaitFor(() => Panels(page).All(panel => panel.State != PanelState.Loading));
-            WaitFor(() => ShellTile.ActiveTiles.First().Data != null);
+            var app = PhoneDevice.Launch<ValmeTec.Phone.NewsApp.App>();
+            var page = PhoneDevice.Navigate(app, launchUri) as CommonBasePage;
+            PhoneDevice.WaitFor(() => ShellTile.ActiveTiles.First().Data != null);
 
             Console.WriteLine("Page: {0} ({1}){2}", page == null ? "a framework page" : page.GetType().Name, app.RootFrame.CurrentSource, page?.DataContext == null ? string.Empty : ", model " + page.DataContext.GetType().Name);
             foreach (var query in page == null ? Enumerable.Empty<string>() : page.NavigationContext.QueryString.Select(pair => pair.Key + "=" + pair.Value))
@@ -50,7 +40,7 @@ namespace PhoneHost
                 Console.WriteLine("  query " + query);
             }
 
-            foreach (var panel in Panels(page))
+            foreach (var panel in PhoneDevice.Panels(page))
             {
                 PrintPanel(panel);
             }
@@ -75,32 +65,6 @@ namespace PhoneHost
             }
 
             server.Dispose();
-        }
-
-        private static void OnUiThread(Action action)
-        {
-            var done = new ManualResetEventSlim();
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
-            {
-                action();
-                done.Set();
-            });
-            done.Wait();
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int tries = 0; tries < 150 && !condition(); tries++)
-            {
-                Thread.Sleep(100);
-            }
-        }
-
-        private static PanelBase[] Panels(CommonBasePage page)
-        {
-            var model = page?.DataContext;
-            return (model as PanelCompositePage)?.Panels.OfType<PanelBase>().ToArray()
-                ?? new[] { (model as PanelPage)?.Panel as PanelBase }.Where(panel => panel != null).ToArray();
         }
 
         private static void PrintPanel(PanelBase panel)
