@@ -74,12 +74,19 @@ namespace ValmeTec.Phone.Common
             Initialize();
         }
 
+        /// <summary>The page on screen resumes.</summary>
         protected virtual void Application_Activated(object sender, ActivatedEventArgs e)
         {
+            (RootFrame.Content as ValmeTec.Phone.Pages.Views.CommonBasePage)?.OnResume();
         }
 
+        /// <summary>The panels on screen are suspended.</summary>
         protected virtual void Application_Deactivated(object sender, DeactivatedEventArgs e)
         {
+            foreach (var panel in PanelBase.PanelsOf((RootFrame.Content as FrameworkElement)?.DataContext))
+            {
+                panel.OnSuspend();
+            }
         }
 
         protected virtual void Application_Closing(object sender, ClosingEventArgs e)

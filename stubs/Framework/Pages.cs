@@ -10,11 +10,12 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
+using ValmeTec.Phone.Common;
 using ValmeTec.Phone.Controls;
 
 namespace ValmeTec.Phone.Pages.Views
 {
-    /// <summary>The base page: its data context is made on the first navigation to it.</summary>
+    /// <summary>The base page: its data context is made on the first navigation to it; coming back tells its panels.</summary>
     public abstract class CommonBasePage : PhoneApplicationPage
     {
         protected bool homeAppBarButtonOptout;
@@ -54,6 +55,13 @@ namespace ValmeTec.Phone.Pages.Views
             {
                 dataContextInitialized = true;
                 InitializeDataContext();
+            }
+            else if (e.NavigationMode == NavigationMode.Back)
+            {
+                foreach (var panel in PanelBase.PanelsOf(DataContext))
+                {
+                    panel.OnReturn();
+                }
             }
         }
     }

@@ -68,6 +68,13 @@ namespace ValmeTec.Phone.Common
 
         public string InstrumentationPanelType { get; set; }
 
+        /// <summary>The panels a page's model shows.</summary>
+        public static PanelBase[] PanelsOf(object pageModel)
+        {
+            return (pageModel as ViewModels.PanelCompositePage)?.Panels.OfType<PanelBase>().ToArray()
+                ?? new[] { (pageModel as ViewModels.PanelPage)?.Panel as PanelBase }.Where(panel => panel != null).ToArray();
+        }
+
         public RelayCommand PanelRefreshCommand { get; private set; }
 
         public virtual void PanelLoad()

@@ -123,11 +123,12 @@ namespace Microsoft.Phone.Controls
         private void Show(Uri uri, object page, NavigationMode mode, bool keepCurrent = true)
         {
             var args = new NavigationEventArgs(uri, mode, true, page);
-            (Content as PhoneApplicationPage)?.OnNavigatedFrom(args);
             if (keepCurrent && CurrentSource != null)
             {
                 backStack.Push(new KeyValuePair<Uri, object>(CurrentSource, Content));
             }
+
+            (Content as PhoneApplicationPage)?.OnNavigatedFrom(args);
 
             CurrentSource = uri;
             Content = page;

@@ -79,9 +79,7 @@ namespace Stubs
         /// <summary>The panels the page's model shows.</summary>
         public static PanelBase[] Panels(object page)
         {
-            var model = (page as FrameworkElement)?.DataContext;
-            return (model as PanelCompositePage)?.Panels.OfType<PanelBase>().ToArray()
-                ?? new[] { (model as PanelPage)?.Panel as PanelBase }.Where(panel => panel != null).ToArray();
+            return PanelBase.PanelsOf((page as FrameworkElement)?.DataContext);
         }
     }
 }

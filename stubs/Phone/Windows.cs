@@ -119,6 +119,17 @@ namespace System.Windows
             }
         }
 
+        /// <summary>A two-way binding hands the property's new value back to its path.</summary>
+        protected void UpdateSource(DependencyProperty property)
+        {
+            Data.Binding binding;
+            var source = DataContext;
+            if (source != null && bindings.TryGetValue(property, out binding) && binding.Mode == Data.BindingMode.TwoWay)
+            {
+                source.GetType().GetProperty(binding.Path.Path).SetValue(source, GetType().GetProperty(property.Name).GetValue(this));
+            }
+        }
+
         private void ApplyBinding(DependencyProperty property, Data.Binding binding)
         {
             var source = DataContext;
@@ -234,9 +245,12 @@ namespace System.Windows.Threading
 
 namespace System.Windows.Data
 {
+    public enum BindingMode { OneWay, TwoWay }
+
     public class Binding
     {
         public PropertyPath Path { get; set; }
+        public BindingMode Mode { get; set; }
     }
 }
 
@@ -325,7 +339,17 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(CheckBox), null);
 
-        public bool? IsChecked { get; set; }
+        private bool? isChecked;
+
+        public bool? IsChecked
+        {
+            get { return isChecked; }
+            set
+            {
+                isChecked = value;
+                UpdateSource(IsCheckedProperty);
+            }
+        }
     }
 
     public class SelectionChangedEventArgs : RoutedEventArgs

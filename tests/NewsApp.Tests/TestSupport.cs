@@ -73,6 +73,14 @@ namespace NewsApp.Tests
             PrimaryTile.Update(null);
         }
 
+        /// <summary>Launches the app with its agent disabled (no live tile work in the background) and opens the page.</summary>
+        public static object OpenPage(string uri)
+        {
+            Settings.AddOrUpdateValue("AGENT-DISABED", true);
+            Settings.AddOrUpdateValue("AGENT-MARKET", Platform.Globalization.Marketization.GetCurrentMarket());
+            return PhoneDevice.Navigate(Launch(), uri);
+        }
+
         /// <summary>Launches the app and waits for the launch's work in the background (it ends with the primary tile updated).</summary>
         public static ValmeTec.Phone.NewsApp.App Launch()
         {

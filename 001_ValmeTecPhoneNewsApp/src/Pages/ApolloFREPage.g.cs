@@ -6,10 +6,14 @@ namespace ValmeTec.Phone.NewsApp.Pages
     public partial class ApolloFREPage
     {
         internal Grid LayoutRoot;
+        internal Button LearnMoreButton;
 
         private void InitializeComponent()
         {
             this.LayoutRoot = new Grid { Name = "LayoutRoot" };
+            this.LearnMoreButton = new Button { Name = "LearnMoreButton" };
+            this.LearnMoreButton.Tap += this.LearnMoreButton_Tap;
+            this.LayoutRoot.Children.Add(this.LearnMoreButton);
             this.Content = this.LayoutRoot;
         }
     }

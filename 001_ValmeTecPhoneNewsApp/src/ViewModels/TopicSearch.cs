@@ -9,6 +9,10 @@ using ValmeTec.Phone.NewsApp.Instrumentation;
 using Microsoft.Practices.Mobile;
 using ValmeTec.Phone.Common.Utils;
 using System.Threading.Tasks;
+using System.Linq;
+using Microsoft.Amp.PersonalDataPlatform.DataClient.News.DataModel.Shared;
+using Newtonsoft.Json;
+using ValmeTec.Phone.Common.Settings;
 
 namespace ValmeTec.Phone.NewsApp.ViewModels
 {
@@ -23,7 +27,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
         private bool isSelectedCycle = true;
 
         /// <summary>
-        /// With isAddMode set, searching adds a topic instead of only opening it.
+        /// With isAddMode set, a topic chosen or entered is also added to the followed topics.
         /// </summary>
         public TopicSearch(IQuerySuggestionsProvider<string> provider, INavigationService navigation, bool isAddMode)
             : base(true)
@@ -37,7 +41,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
             this.isSearchResultsSet = false;
             PopulateSearchBox = new RelayCommand<string>(q => { PopulatingSearchBox(q); });
             TapEnterKey = new RelayCommand<string>(q => { EnterKeyTapped(q); });
-            SelectSuggestion = new RelayCommand<object>(t => { SearchResultSelected(t); });
+            SelectSuggestion = new RelayCommand<object>(t => { SelectTopic(t); });
         }
 
         public ObservableCollection<Topic> Suggestions
@@ -121,6 +125,29 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
             }
         }
 
+        /// <summary>
+        /// In add mode the topic is first added to the followed topics, stored as the topics panel
+        /// stores them, and the personalization update is scheduled; either way it is then opened.
+        /// </summary>
+        private void SelectTopic(object selected)
+        {
+            var topic = (selected is SearchInfo ? ((SearchInfo)selected).TermSelected : selected) as Topic;
+            if (isAddMode && topic != null)
+            {
+                var settings = ApplicationService.Container.Resolve<ISettingsManager>();
+                var topicNames = Common.Settings.Settings.GetItemsFromCollection(settings.GetEntityValue(EntityTypes.Topics)).ToList();
+                if (!topicNames.Contains(topic.Name, StringComparer.CurrentCultureIgnoreCase))
+                {
+                    topicNames.Add(topic.Name);
+                    var topicValue = JsonConvert.SerializeObject(PersonalizationUtils.CreateTopicDataModel(topic.Name, NewsTopicType.Verbatim, DateTime.UtcNow));
+                    settings.SetEntityValue(EntityTypes.Topics, null, Common.Settings.Settings.GetCollectionFromItems(topicNames), new Dictionary<string, string> { { topic.Name, topicValue } }, null);
+                    ApplicationService.Container.Resolve<IPersonalizationManager>().ScheduleUpdateAsync(false);
+                }
+            }
+
+            SearchResultSelected(selected);
+        }
+
         public void EnterKeyTapped(string query)
         {
             // The typed text itself becomes the selected topic, so pressing enter opens it even if
@@ -136,7 +163,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
             if (!string.IsNullOrWhiteSpace(query))
             {
                 // Trigger search results trigger.
-                SearchResultSelected(info);
+                SelectTopic(info);
             }
         }
     }

@@ -21,7 +21,7 @@ namespace NewsApp.Tests.App
         private static MainPage OpenHomePage(out VirtualizedPanorama panorama)
         {
             TestSupport.FreshPhone();
-            var page = (MainPage)PhoneDevice.Navigate(TestSupport.Launch(), "/MainPage.xaml");
+            var page = (MainPage)TestSupport.OpenPage("/MainPage.xaml");
             panorama = ((Grid)page.Content).Children.OfType<VirtualizedPanorama>().Single();
             return page;
         }
