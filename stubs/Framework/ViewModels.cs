@@ -77,8 +77,10 @@ namespace ValmeTec.Phone.Common
 
         public RelayCommand PanelRefreshCommand { get; private set; }
 
+        /// <summary>A panel with nothing to load is shown as it is.</summary>
         public virtual void PanelLoad()
         {
+            State = PanelState.Normal;
         }
 
         public virtual void PanelRefresh()
