@@ -44,22 +44,21 @@ namespace Microsoft.Practices.Mobile.ContainerModel
 
         public TService Resolve<TService, TArg1, TArg2, TArg3>(TArg1 arg1, TArg2 arg2, TArg3 arg3) { return ResolveNamed<TService, TArg1, TArg2, TArg3>(null, arg1, arg2, arg3); }
 
-        public TService ResolveNamed<TService>(string name) { return Find<Func<Container, TService>>(name, true).Get(() => Factory<Func<Container, TService>>(name)(this)); }
+        public TService ResolveNamed<TService>(string name) { return Get<Func<Container, TService>, TService>(name, true, factory => factory(this)); }
 
-        public TService ResolveNamed<TService, TArg>(string name, TArg arg) { return Find<Func<Container, TArg, TService>>(name, true).Get(() => Factory<Func<Container, TArg, TService>>(name)(this, arg)); }
+        public TService ResolveNamed<TService, TArg>(string name, TArg arg) { return Get<Func<Container, TArg, TService>, TService>(name, true, factory => factory(this, arg)); }
 
-        public TService ResolveNamed<TService, TArg1, TArg2>(string name, TArg1 arg1, TArg2 arg2) { return Find<Func<Container, TArg1, TArg2, TService>>(name, true).Get(() => Factory<Func<Container, TArg1, TArg2, TService>>(name)(this, arg1, arg2)); }
+        public TService ResolveNamed<TService, TArg1, TArg2>(string name, TArg1 arg1, TArg2 arg2) { return Get<Func<Container, TArg1, TArg2, TService>, TService>(name, true, factory => factory(this, arg1, arg2)); }
 
         public TService ResolveNamed<TService, TArg1, TArg2, TArg3>(string name, TArg1 arg1, TArg2 arg2, TArg3 arg3)
         {
-            return Find<Func<Container, TArg1, TArg2, TArg3, TService>>(name, true).Get(() => Factory<Func<Container, TArg1, TArg2, TArg3, TService>>(name)(this, arg1, arg2, arg3));
+            return Get<Func<Container, TArg1, TArg2, TArg3, TService>, TService>(name, true, factory => factory(this, arg1, arg2, arg3));
         }
 
         /// <summary>Null when nothing is registered under that name and those argument types.</summary>
         public TService TryResolveNamed<TService, TArg1, TArg2, TArg3>(string name, TArg1 arg1, TArg2 arg2, TArg3 arg3)
         {
-            var registration = Find<Func<Container, TArg1, TArg2, TArg3, TService>>(name, false);
-            return registration == null ? default(TService) : registration.Get(() => Factory<Func<Container, TArg1, TArg2, TArg3, TService>>(name)(this, arg1, arg2, arg3));
+            return Get<Func<Container, TArg1, TArg2, TArg3, TService>, TService>(name, false, factory => factory(this, arg1, arg2, arg3));
         }
 
         private IRegistration Add(string name, Delegate factory)
@@ -73,7 +72,8 @@ namespace Microsoft.Practices.Mobile.ContainerModel
             return registration;
         }
 
-        private Registration Find<TFactory>(string name, bool required)
+        /// <summary>The service made by the factory registered under the name; default when none is and it is not required.</summary>
+        private TService Get<TFactory, TService>(string name, bool required, Func<TFactory, TService> invoke)
         {
             Registration registration;
             lock (registrations)
@@ -81,17 +81,17 @@ namespace Microsoft.Practices.Mobile.ContainerModel
                 registrations.TryGetValue(Tuple.Create(typeof(TFactory), name), out registration);
             }
 
-            if (registration == null && required)
+            if (registration == null)
             {
-                throw new InvalidOperationException("Nothing is registered as " + typeof(TFactory) + (name == null ? string.Empty : " named " + name));
+                if (required)
+                {
+                    throw new InvalidOperationException("Nothing is registered as " + typeof(TFactory) + (name == null ? string.Empty : " named " + name));
+                }
+
+                return default(TService);
             }
 
-            return registration;
-        }
-
-        private TFactory Factory<TFactory>(string name)
-        {
-            return (TFactory)(object)Find<TFactory>(name, true).Factory;
+            return registration.Get(() => invoke((TFactory)(object)registration.Factory));
         }
 
         private sealed class Registration : IRegistration

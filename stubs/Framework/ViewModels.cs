@@ -220,10 +220,11 @@ namespace ValmeTec.Phone.Common.ViewModels
         public async Task GetItems(NetworkOptions networkOptions)
         {
             var items = await Provider.GetItemsAsync(networkOptions);
+            var navigation = ApplicationService.Container.Resolve<INavigationService>();
             Items.Clear();
             foreach (var item in items)
             {
-                Items.Add(new EntityViewModel(item, ApplicationService.Container.Resolve<INavigationService>(), Title, null));
+                Items.Add(new EntityViewModel(item, navigation, Title, null));
             }
 
             State = Items.Count == 0 ? PanelState.Empty : PanelState.Normal;
