@@ -135,7 +135,7 @@ namespace BackgroundTasks
             public string GetTitle() { return "World"; }
             public int GetCount() { return 2; }
             public UIElementInfo GetNthImageUIElementInfo(int n) { return Image("world" + n + ".jpg", 691, 336, unchecked((int)0xFF404040) + n * 0x40); }
-            public UIElementInfo GetSmallBackgroundImageUIElementInfo() { return null; }
+            public UIElementInfo GetSmallBackgroundImageUIElementInfo() { return Image("worldsmall.jpg", 159, 159, unchecked((int)0xFF404040)); }
         }
 
         /// <summary>A caption over a background JPEG it makes.</summary>

@@ -85,19 +85,19 @@ namespace BackgroundServices.TileManagement
             if (cyclicTileDataWrapper.SmallBackgroundImageUIElementInfo != null &&
                 DateTime.Compare(DateTime.Now, cyclicTileDataWrapper.SmallBackgroundImageUIElementInfo.TTL) < 0)
             {
-                cycleTileData.SmallBackgroundImage = new Uri(Path.Combine(TileConfigConstants.TileImageRootDir,tileUpdateData.TileId,cyclicTileDataWrapper.SmallBackgroundImageUIElementInfo.ImageFileName));
+                cycleTileData.SmallBackgroundImage = new Uri(String.Format("{0}{1}/{2}/{3}", TileConfigConstants.StorageScheme, TileConfigConstants.TileImageRootDir, tileUpdateData.TileId, cyclicTileDataWrapper.SmallBackgroundImageUIElementInfo.ImageFileName), UriKind.Absolute);
             }
 
             IList<Uri> cycleImages = new List<Uri>();
-            // The unexpired cycle images are collected here but never assigned to cycleTileData,
-            // so the returned tile carries no cycle images.
             foreach (var cycleImageInfo in cyclicTileDataWrapper.CycleImageUIElementInfos)
             {
                 if (DateTime.Compare(DateTime.Now, cycleImageInfo.TTL) < 0)
                 {
-                    cycleImages.Add(new Uri(Path.Combine(TileConfigConstants.TileImageRootDir, tileUpdateData.TileId, cycleImageInfo.ImageFileName)));
+                    cycleImages.Add(new Uri(String.Format("{0}{1}/{2}/{3}", TileConfigConstants.StorageScheme, TileConfigConstants.TileImageRootDir, tileUpdateData.TileId, cycleImageInfo.ImageFileName), UriKind.Absolute));
                 }
             }
+
+            cycleTileData.CycleImages = cycleImages;
 
             return cycleTileData;
         }

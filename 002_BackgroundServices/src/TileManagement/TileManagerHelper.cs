@@ -102,6 +102,7 @@ namespace BackgroundServices.TileManagement
                 return;
             }
 
+            this.WriteOneTileUIElementAsJpegToDisk(tileUpdateData.TileId, cyclicTileData.SmallBackgroundImageUIElementInfo);
             foreach (TileUIElementInfo tileUIElementInfo in cyclicTileData.CycleImageUIElementInfos)
             {
                 this.WriteOneTileUIElementAsJpegToDisk(tileUpdateData.TileId, tileUIElementInfo);

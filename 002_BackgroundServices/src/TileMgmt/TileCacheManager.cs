@@ -28,8 +28,12 @@ namespace BackgroundServices.TileMgmt
         private TileCacheManager()
         {
             IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
-            // CreateFile is called on every construction; the returned stream is not closed here.
-            isolatedStorageFile.CreateFile(TileConfigConstants.TileCacheFile);
+            // The file is created only where it does not exist yet, so the entries that the app or
+            // the agent stored survive a process start; the returned stream is not closed here.
+            if (!isolatedStorageFile.FileExists(TileConfigConstants.TileCacheFile))
+            {
+                isolatedStorageFile.CreateFile(TileConfigConstants.TileCacheFile);
+            }
         }
 
         /// <summary>

@@ -170,6 +170,18 @@ namespace BackgroundServices.TileMgmt
             }
             cyclicTileDataWrapper.ImageInfos = imageInfos;
 
+            UIElementInfo smallUIElementInfo = cyclicTileInfoProvider.GetSmallBackgroundImageUIElementInfo();
+            if (smallUIElementInfo != null)
+            {
+                cyclicTileDataWrapper.SmallBackgroundImageInfo = new ImageInfo
+                {
+                    ImageUri = GetImageUri(tileId, smallUIElementInfo.ImageFileName, tileImageConfig),
+                    ExpiresAt = smallUIElementInfo.ExpiresAt
+                };
+
+                SaveUIElementAsJpegToStorageOnUIThread(smallUIElementInfo, tileImageConfig);
+            }
+
             return cyclicTileDataWrapper;
         }
 

@@ -122,14 +122,38 @@ namespace NewsApp.Tests.BackgroundServices
                 };
             }
 
-            public IEnumerable<Management.TileUpdateData> GetTileUpdateDataForSecondaryTiles() { return null; }
+            public IEnumerable<Management.TileUpdateData> GetTileUpdateDataForSecondaryTiles()
+            {
+                return new[]
+                {
+                    new Management.TileUpdateData
+                    {
+                        TileId = "world",
+                        TileTemplateType = Management.TileTemplateType.CYCLIC,
+                        TileInfo = new Management.CyclicTileDataWrapper
+                        {
+                            Title = "World",
+                            Count = 2,
+                            CycleImageUIElementInfos = new[] { Element("world0.jpg", 691), Element("world1.jpg", 691) },
+                            SmallBackgroundImageUIElementInfo = Element("small.jpg", 159)
+                        }
+                    }
+                };
+            }
 
             public IEnumerable<Management.TileUpdateData> GetUpdateDataForWatchListTile() { return null; }
+
+            private static Management.TileUIElementInfo Element(string fileName, int width)
+            {
+                return new Management.TileUIElementInfo { UIElement = new StackPanel { Width = width, Height = 336 }, ImageFileName = fileName, TTL = DateTime.Now.AddHours(1) };
+            }
         }
 
         [Fact]
-        public void SettingsCachedTileIsRenderedCachedAndRebuiltOfflineWithoutExpiredImages()
+        public void SettingsCachedFlipAndCyclicTilesAreRenderedCachedAndRebuiltOfflineWithoutExpiredImages()
         {
+            ShellTile.Create(new Uri("/MainPage.xaml?tileId=world", UriKind.Relative), new CycleTileData());
+            var world = ShellTile.ActiveTiles.Last();
             new Management.TileUpdateTaskHandler().OnUpdate(new SettingsCachedTiles());
 
             var online = (FlipTileData)TestSupport.PrimaryTile.Data;
@@ -138,14 +162,20 @@ namespace NewsApp.Tests.BackgroundServices
             Assert.Null(online.WideBackgroundImage);
             Assert.Equal(new Uri("/Assets/Logos/small.png", UriKind.Relative), online.SmallBackgroundImage);
             Assert.True(IsolatedStorageSettings.ApplicationSettings.Contains(Management.TileConfigConstants.PrimaryTileId));
+            var cycle = (CycleTileData)world.Data;
+            Assert.Equal(new[] { new Uri("isostore:/Shared/ShellContent/world/world0.jpg"), new Uri("isostore:/Shared/ShellContent/world/world1.jpg") }, cycle.CycleImages);
+            Assert.Equal(new Uri("isostore:/Shared/ShellContent/world/small.jpg"), cycle.SmallBackgroundImage);
+            Assert.Equal(159, ReadJpeg("/Shared/ShellContent/world/small.jpg").PixelWidth);
 
             TestSupport.PrimaryTile.Update(null);
+            world.Update(null);
             NetworkInterface.NetworkAvailable = false;
             new Management.TileUpdateTaskHandler().OnUpdate(new SettingsCachedTiles());
 
             var offline = (FlipTileData)TestSupport.PrimaryTile.Data;
             Assert.Equal("Rates hold", offline.BackContent);
             Assert.Equal(online.BackgroundImage, offline.BackgroundImage);
+            Assert.Equal(cycle.CycleImages, ((CycleTileData)world.Data).CycleImages);
         }
 
         private static UIElementInfo Image(string fileName, int width, int hoursToExpiry)
@@ -172,7 +202,7 @@ namespace NewsApp.Tests.BackgroundServices
             public string GetBackTitle() { return "Top story"; }
             public string GetBackContent() { return "Storm heads north"; }
             public string GetWideBackContent() { return null; }
-            public UIElementInfo GetSmallBackgroundImageUIElementInfo() { return null; }
+            public UIElementInfo GetSmallBackgroundImageUIElementInfo() { return Image("small.jpg", 159, 1); }
             public UIElementInfo GetBackgroundImageUIElementInfo() { return Image("medium.jpg", 336, 1); }
             public UIElementInfo GetBackBackgroundImageUIElementInfo() { return null; }
             public UIElementInfo GetWideBackgroundImageUIElementInfo() { return Image("wide.jpg", 691, -1); }
@@ -197,10 +227,13 @@ namespace NewsApp.Tests.BackgroundServices
             Assert.Equal(691, ReadJpeg("/Shared/ShellContent/TILES/wide.jpg").PixelWidth);
             var cycle = (CycleTileData)sports.Data;
             Assert.Equal(new[] { new Uri("isostore:/Shared/ShellContent/TILES/sports0.jpg") }, cycle.CycleImages);
+            Assert.Equal(new Uri("isostore:/Shared/ShellContent/TILES/small.jpg"), cycle.SmallBackgroundImage);
             var cache = IsolatedStorageHelper.ReadObjectFromFile<Dictionary<string, Mgmt.TileDataWrapper>>(Mgmt.TileConfigConstants.TileCacheFile);
             Assert.IsType<Mgmt.FlipTileDataWrapper>(cache[Mgmt.TileConfigConstants.PrimaryTileId]);
             Assert.Equal(2, ((Mgmt.CyclicTileDataWrapper)cache["sports"]).ImageInfos.Count());
 
+            // The agent's process starts: its own cache manager over the same store.
+            Activator.CreateInstance(typeof(Mgmt.TileCacheManager), true);
             TestSupport.PrimaryTile.Update(null);
             sports.Update(null);
             NetworkInterface.NetworkAvailable = false;
@@ -209,6 +242,7 @@ namespace NewsApp.Tests.BackgroundServices
 
             Assert.Equal("Headlines", TestSupport.PrimaryTile.Data.Title);
             Assert.Equal(cycle.CycleImages, ((CycleTileData)sports.Data).CycleImages);
+            Assert.Equal(cycle.SmallBackgroundImage, ((CycleTileData)sports.Data).SmallBackgroundImage);
         }
     }
 }
