@@ -91,7 +91,8 @@ namespace NewsApp.Tests.App
             File.WriteAllText(IsolatedStorageFile.FullPath(PersonalizationManager.CloudDocument), "{\"TopicList\":[{\"Identifier\":\"Mars\"},{\"Identifier\":\"Football\"}]}");
             page.OnResume();
 
-            Assert.True(PhoneDevice.WaitFor(() => topics.State == PanelState.Normal && topics.EntityGroups.Select(group => group.Title).SequenceEqual(new[] { "Mars", "Football" })));
+            Assert.True(PhoneDevice.WaitFor(() => topics.State == PanelState.Normal && topics.EntityGroups.Select(group => group.Title).SequenceEqual(new[] { "Mars", "Football" })
+                && PhoneDevice.Panels(page).All(panel => panel.State != PanelState.Loading)));
         }
     }
 }
