@@ -46,8 +46,8 @@ namespace ValmeTec.Phone.NewsApp
         {
             this.InitializeComponent();
             this.homeAppBarButtonOptout = true;            
-            // The handler is attached once per page instance and is never detached in the code
-            // shown. It stays attached across navigations away from the page.
+            // The handler is attached once per page instance. It stays attached across navigations
+            // away from the page, until the page is left by going back, which ends it.
             NewsPersonalizedConflictResolver.ResolveComplete += ResolveCompleteHandler;
         }
 
@@ -438,6 +438,10 @@ namespace ValmeTec.Phone.NewsApp
             base.OnNavigatedFrom(e);
             this.NewsPanorama.Loaded -= new RoutedEventHandler(NewsPanoramaLoaded);
             NewsPanorama.PanelLoaded -= new EventHandler<int>(this.NewsPanoramaPanelLoaded);
+            if (e.NavigationMode == NavigationMode.Back)
+            {
+                NewsPersonalizedConflictResolver.ResolveComplete -= ResolveCompleteHandler;
+            }
         }
 
         public override void RefreshMenuItem_Click()

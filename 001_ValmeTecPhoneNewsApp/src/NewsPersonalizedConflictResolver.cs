@@ -71,41 +71,36 @@ namespace ValmeTec.Phone.NewsApp
             ResolveSyncEnabledConflictsPerDataModel(localSourcesDict, newSchemaToReturn.SourceDefinitionList, source => source.SourceId);
 
             var localPerMarketCategories = new Dictionary<string, CategoriesDataModel>(StringComparer.InvariantCultureIgnoreCase);
-            // When the server model has no PerMarketCategories, no categories are merged at all
-            // and the result carries an empty per-market list, even if local categories exist.
-            if (newSchemaToReturn.PerMarketCategories != null)
+            // A server model without PerMarketCategories has no cloud categories, and the local ones
+            // are still merged. Markets compare without case, as in marketScope; ToDictionary
+            // throws on a duplicate Market value.
+            var cloudMarketsCategories = (newSchemaToReturn.PerMarketCategories ?? new List<CategoriesDataModel>()).ToDictionary(cdm => cdm.Market, cdm => cdm, StringComparer.InvariantCultureIgnoreCase);
+            var currentMarket = Marketization.GetCurrentMarket();
+            // The markets to merge are the union of markets seen in local cluster keys,
+            // markets in the cloud data and the current market, so local categories of a
+            // market the cloud never had are still uploaded.
+            var marketScope = new HashSet<string>(GetCategoryMarkets(), StringComparer.InvariantCultureIgnoreCase);
+            marketScope.UnionWith(cloudMarketsCategories.Keys);
+            marketScope.Add(currentMarket);
+            foreach (var market in marketScope)
             {
-                // ToDictionary throws on a duplicate Market value, and it uses the default
-                // comparer, so two cloud entries differing only in case are kept apart here while
-                // marketScope folds them together.
-                var cloudMarketsCategories = newSchemaToReturn.PerMarketCategories.ToDictionary(cdm => cdm.Market, cdm => cdm);
-                var currentMarket = Marketization.GetCurrentMarket();
-                // The markets to merge are the union of markets seen in local cluster keys,
-                // markets in the cloud data and the current market, so local categories of a
-                // market the cloud never had are still uploaded.
-                var marketScope = new HashSet<string>(GetCategoryMarkets(), StringComparer.InvariantCultureIgnoreCase);
-                marketScope.UnionWith(cloudMarketsCategories.Keys);
-                marketScope.Add(currentMarket);
-                foreach (var market in marketScope)
+                var localCategoriesDictForMarket = new Dictionary<string, CategoryDataModel>(StringComparer.InvariantCultureIgnoreCase);
+                // Regular and default categories share one dictionary; a default category with
+                // the same identifier as a regular one overwrites it because it is read
+                // second.
+                GetLocalDataModels(settings, EntityTypes.Category, market, category => category.Identifier, localCategoriesDictForMarket);
+                GetLocalDataModels(settings, EntityTypes.DefaultCategory, market, category => category.Identifier, localCategoriesDictForMarket);
+                CategoriesDataModel cloudMarketCategories;
+                if (cloudMarketsCategories.TryGetValue(market, out cloudMarketCategories))
                 {
-                    var localCategoriesDictForMarket = new Dictionary<string, CategoryDataModel>(StringComparer.InvariantCultureIgnoreCase);
-                    // Regular and default categories share one dictionary; a default category with
-                    // the same identifier as a regular one overwrites it because it is read
-                    // second.
-                    GetLocalDataModels(settings, EntityTypes.Category, market, category => category.Identifier, localCategoriesDictForMarket);
-                    GetLocalDataModels(settings, EntityTypes.DefaultCategory, market, category => category.Identifier, localCategoriesDictForMarket);
-                    CategoriesDataModel cloudMarketCategories;
-                    if (cloudMarketsCategories.TryGetValue(market, out cloudMarketCategories))
-                    {
-                        ResolveSyncEnabledConflictsPerDataModel(localCategoriesDictForMarket, cloudMarketCategories.CategoryList, category => category.Identifier);
-                    }
-                    localPerMarketCategories[market] = new CategoriesDataModel
-                    {
-                        UnknownFields = newSchemaToReturn.UnknownFields,
-                        Market = market,
-                        CategoryList = localCategoriesDictForMarket.Values.ToList()
-                    };
+                    ResolveSyncEnabledConflictsPerDataModel(localCategoriesDictForMarket, cloudMarketCategories.CategoryList, category => category.Identifier);
                 }
+                localPerMarketCategories[market] = new CategoriesDataModel
+                {
+                    UnknownFields = newSchemaToReturn.UnknownFields,
+                    Market = market,
+                    CategoryList = localCategoriesDictForMarket.Values.ToList()
+                };
             }
 
             // A new model is returned; topics, sources and categories come from the merged

@@ -25,6 +25,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
         private bool isSearchResultsSet;
         private bool isEmptySearchResultsSet;
         private bool isSelectedCycle = true;
+        private string lastQuery;
 
         /// <summary>
         /// With isAddMode set, a topic chosen or entered is also added to the followed topics.
@@ -108,9 +109,15 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
             if (!string.IsNullOrEmpty(query))
             {
                 // Cleared before the await so the old results are hidden while the new request
-                // runs.
+                // runs; the results of a query typed over before they came are dropped.
                 this.IsSearchResultsSet = false;
+                this.lastQuery = query;
                 List<Topic> suggestedTopics = await this.GetAutosuggestResults(query);
+                if (query != this.lastQuery)
+                {
+                    return;
+                }
+
                 List<Topic> filterTopics = suggestedTopics;
                 // Caps the list at five suggestions; seven results give count 5, three give count
                 // 3, none give count 0.

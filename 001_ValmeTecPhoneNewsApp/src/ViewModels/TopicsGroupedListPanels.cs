@@ -35,7 +35,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
         private ITopicsPanelProvider topicsProvider;
         private ISettingsManager settingsManager;
         private INavigationService navigation;
-        private List<TopicsListPanel> entityLists;
+        private List<TopicsListPanel> entityLists = new List<TopicsListPanel>();
         private List<String> removedItems;
         private int maxTopicsToExpand;
         private bool canTopicsChange = false;
@@ -380,7 +380,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
             if (topics != null)
             {
                 // entityLists is only replaced when the provider returns topics; on null the
-                // previous list is reused by the loops below.
+                // previous list, empty before the first load, is reused by the loops below.
                 entityLists = new List<TopicsListPanel>();
                 foreach (var topic in topics)
                 {
@@ -421,7 +421,7 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
 
             // Preview depth per group: 4 stories when more than one topic is followed, 8 when only
             // one is, so a single topic fills the screen with previews.
-            var itemToTake = topics.Count > 1 ? 4 : 8;
+            var itemToTake = entityLists.Count > 1 ? 4 : 8;
 
             foreach (var entityList in entityLists)
             {

@@ -45,8 +45,8 @@ namespace BackgroundServices.TileManagement
         }
 
         /// <summary>
-        /// Returns null when the stored template type matches neither case; a missing entry leaves
-        /// tileUpdateData null and the switch then throws.
+        /// Returns null when there is no entry for the tile or the stored template type matches
+        /// neither case.
         /// </summary>
         public ShellTileData GetUnexpiredTileUpdateData(string tileId)
         {
@@ -54,6 +54,11 @@ namespace BackgroundServices.TileManagement
             tileUpdateDataEntries.TryGetValue(tileId, out tileUpdateData);
 
             ShellTileData shellTileData = null;
+            if (tileUpdateData == null)
+            {
+                return null;
+            }
+
             switch (tileUpdateData.TileTemplateType)
             {
                 case TileTemplateType.FLIP:

@@ -33,24 +33,26 @@ namespace BackgroundServices.TileManagement
         public void UpdateTile(string tileId, string navigationUri = null)
         {
             ShellTile tileToUpdate;
-            // The primary tile is taken as the first active tile; every other id is matched by a
-            // substring of the decoded navigation URI.
+            // The primary tile is taken as the first active tile; every other id is matched by the
+            // tileId of the decoded navigation URI.
             if (tileId.Equals(TileConfigConstants.PrimaryTileId))
             {
                 tileToUpdate = ShellTile.ActiveTiles.FirstOrDefault();
             }
             else
             {
-                // First throws when no pinned tile contains the id, and a short id can match a
-                // longer id that contains it.
-                tileToUpdate = ShellTile.ActiveTiles.First(x => getDecodedString(x.NavigationUri).ToString().Contains(tileId));
+                // A tile that is no longer pinned is not found and is left alone.
+                tileToUpdate = ShellTile.ActiveTiles.FirstOrDefault(x => tileId.Equals(TileManager.ExtractTileId(x.NavigationUri)));
             }
 
             // Data comes only from the cache, so the cache entry must be written before this call;
-            // navigationUri is not used here.
+            // navigationUri is not used here. A tile with no cached data keeps what it shows.
             ShellTileData shellTileData = tileCacheManager.GetUnexpiredTileUpdateData(tileId);
 
-            tileToUpdate.Update(shellTileData);
+            if (tileToUpdate != null && shellTileData != null)
+            {
+                tileToUpdate.Update(shellTileData);
+            }
         }
         public static string DecodeFrom64(string encodedData)
         {
@@ -100,11 +102,11 @@ namespace BackgroundServices.TileManagement
             }
             else
             {
-                // Unlike UpdateTile, this matches against the raw, undecoded navigation URI.
-                tileToUpdate = ShellTile.ActiveTiles.First(x => x.NavigationUri.ToString().Contains(tileId));
+                // As in UpdateTile, the tileId of the decoded navigation URI is matched.
+                tileToUpdate = ShellTile.ActiveTiles.FirstOrDefault(x => tileId.Equals(TileManager.ExtractTileId(x.NavigationUri)));
             }
 
-            if (tileType == TileTemplateType.FLIP)
+            if (tileToUpdate != null && tileType == TileTemplateType.FLIP)
             {
                 FlipTileData tileData = new FlipTileData();
                 XElement templateData = deploymentFile.Descendants("Tokens").First().Element("PrimaryToken").Element("TemplateFlip");

@@ -97,24 +97,32 @@ namespace BackgroundServices.TileMgmt
         {
             TileDataWrapper tileDataWrapper = null;
 
-            // This read does not take the mutex; a null result from the read makes the TryGetValue
-            // below throw.
+            // This read does not take the mutex; a null result from the read (an empty or unreadable
+            // file) gives no wrapper.
             var tileCacheFile = IsolatedStorageHelper.ReadObjectFromFile<
                 Dictionary<string, TileDataWrapper>>(TileConfigConstants.TileCacheFile, TileConfigConstants.TileCacheMutexName);
 
-            tileCacheFile.TryGetValue(tileId, out tileDataWrapper);
+            if (tileCacheFile != null)
+            {
+                tileCacheFile.TryGetValue(tileId, out tileDataWrapper);
+            }
 
             return tileDataWrapper;
         }
 
         /// <summary>
-        /// Returns null for an unknown template type; a missing entry makes the switch throw.
+        /// Returns null for a missing entry or an unknown template type.
         /// </summary>
         public ShellTileData GetUnexpiredTileUpdateData(string tileId)
         {
             TileDataWrapper tileDataWrapper = GetTileDataWrapper(tileId);
 
             ShellTileData shellTileData = null;
+            if (tileDataWrapper == null)
+            {
+                return null;
+            }
+
             switch (tileDataWrapper.TileTemplateType)
             {
                 case UI.TileTemplateType.Flip:

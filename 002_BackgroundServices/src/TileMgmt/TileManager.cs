@@ -49,14 +49,15 @@ namespace BackgroundServices.TileMgmt
         /// </summary>
         public void UpdateSecondaryTiles()
         {
-            // A null enumerator skips secondary tiles entirely, even the offline refresh from
-            // cache.
-            IEnumerator<TileUpdateData> tileUpdateDataEnumerator = tileUpdateDataProvider.GetTileUpdateDataEnumeratorForSecondaryTiles();
-            if (tileUpdateDataEnumerator != null)
+            // A null enumerator from the provider skips secondary tiles entirely, even the offline
+            // refresh from cache; without a provider, as for the primary tile, they are refreshed
+            // from the cache.
+            IEnumerator<TileUpdateData> tileUpdateDataEnumerator = tileUpdateDataProvider != null ? tileUpdateDataProvider.GetTileUpdateDataEnumeratorForSecondaryTiles() : null;
+            if (tileUpdateDataEnumerator != null || tileUpdateDataProvider == null)
             {
-                // Fresh rendering is chosen only when a network is available; offline, every
-                // pinned tile with a tileId key is rebuilt from cache.
-                if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
+                // Fresh rendering is chosen only when there is data and a network is available;
+                // otherwise every pinned tile with a tileId key is rebuilt from cache.
+                if (tileUpdateDataEnumerator != null && System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
                 {
 
                     TileManagerHelper tileManagerHelper = new TileManagerHelper(tileCacheManager, tileImageConfig);

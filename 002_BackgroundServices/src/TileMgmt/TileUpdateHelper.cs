@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using BackgroundServices.Utils;
 using Microsoft.Phone.Shell;
 
 namespace BackgroundServices.TileMgmt
@@ -22,29 +23,32 @@ namespace BackgroundServices.TileMgmt
             ShellTile tileToUpdate;
 
             // The primary tile is taken as the first entry in ActiveTiles; a secondary tile is
-            // matched by a substring of its navigation URI.
+            // matched by a part of its navigation URI that ends where a query value ends, or else
+            // by the tileId in it.
             if (tileId.Equals(TileConfigConstants.PrimaryTileId))
             {
                 tileToUpdate = ShellTile.ActiveTiles.FirstOrDefault();
             }
             else if (navigationUri != null)
             {
-                // First throws when no pinned tile's URI contains the value, so an unpinned
-                // secondary tile makes this method throw.
-                tileToUpdate = ShellTile.ActiveTiles.First(
-                    x => x.NavigationUri.ToString().Contains(navigationUri));
+                // An unpinned secondary tile is not found and is left alone.
+                tileToUpdate = ShellTile.ActiveTiles.FirstOrDefault(
+                    x => (x.NavigationUri + "&").Contains(navigationUri + "&"));
             }
             else
             {
-                tileToUpdate = ShellTile.ActiveTiles.First(
-                    x => x.NavigationUri.ToString().Contains(tileId));
+                tileToUpdate = ShellTile.ActiveTiles.FirstOrDefault(
+                    x => tileId.Equals(CommonUtilities.ExtractValueForKey(x.NavigationUri, "tileId")));
             }
 
             // The cached data is passed straight to Update, so the cache decides what the tile
-            // shows.
+            // shows; a tile with no cached data keeps what it shows.
             var nextTileData = tileCacheManager.GetUnexpiredTileUpdateData(tileId);
 
-            tileToUpdate.Update(nextTileData);
+            if (tileToUpdate != null && nextTileData != null)
+            {
+                tileToUpdate.Update(nextTileData);
+            }
         }
     }
 }

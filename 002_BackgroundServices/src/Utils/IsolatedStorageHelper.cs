@@ -45,10 +45,9 @@ namespace BackgroundServices.Utils
                         {
                             MemoryStream memoryStream = new MemoryStream();
                             serializer.WriteObject(memoryStream, objectToSave);
-                            // GetBuffer returns the whole internal buffer, which can be longer
-                            // than the bytes actually written. Reading the data back needs the
-                            // same entropy bytes.
-                            byte[] encrypted = ProtectedData.Protect(memoryStream.GetBuffer(), entropyBytes);
+                            // Only the bytes written are encrypted. Reading the data back needs
+                            // the same entropy bytes.
+                            byte[] encrypted = ProtectedData.Protect(memoryStream.ToArray(), entropyBytes);
                             fileStream.Write(encrypted, 0, encrypted.Length);
                         }
                         else
@@ -113,9 +112,9 @@ namespace BackgroundServices.Utils
                         {
                             MemoryStream temp = new MemoryStream();
                             fileStream.CopyTo(temp);
-                            // The stream is rewound before its buffer is read.
+                            // The stream is rewound before its bytes are read.
                             temp.Seek(0, SeekOrigin.Begin);
-                            byte[] decrypted = ProtectedData.Unprotect(temp.GetBuffer(), entropyBytes);
+                            byte[] decrypted = ProtectedData.Unprotect(temp.ToArray(), entropyBytes);
                             MemoryStream memoryStream = new MemoryStream(decrypted);
                             memoryStream.Seek(0, SeekOrigin.Begin);
                             objectOut = serializer.ReadObject(memoryStream) as T;

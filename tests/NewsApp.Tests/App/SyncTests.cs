@@ -123,7 +123,11 @@ namespace NewsApp.Tests.App
                     new TopicDataModel { Identifier = "elections", Deleted = true },
                     new TopicDataModel { Identifier = "Football" }
                 },
-                PerMarketCategories = new List<CategoriesDataModel> { new CategoriesDataModel { Market = "de-de", CategoryList = new List<CategoryDataModel> { Category("sport") } } }
+                PerMarketCategories = new List<CategoriesDataModel>
+                {
+                    new CategoriesDataModel { Market = "de-de", CategoryList = new List<CategoryDataModel> { Category("sport") } },
+                    new CategoriesDataModel { Market = "EN-GB", CategoryList = new List<CategoryDataModel> { Category("science") } }
+                }
             };
 
             var merged = (NewsPersonalizedDataModel)Resolver.ResolveSyncEnabledConflicts(null, null, server);
@@ -133,9 +137,12 @@ namespace NewsApp.Tests.App
             Assert.Equal("red", (string)merged.TopicList[0].UnknownFields["color"]);
             Assert.True(merged.TopicList[1].IsDeleted());
             Assert.Equal(new[] { "en-gb", "de-de", "en-us" }, merged.PerMarketCategories.Select(c => c.Market));
-            Assert.Equal("business", merged.PerMarketCategories[0].CategoryList.Single().Identifier);
+            Assert.Equal(new[] { "business", "science" }, merged.PerMarketCategories[0].CategoryList.Select(c => c.Identifier));
             Assert.Equal("sport", merged.PerMarketCategories[1].CategoryList.Single().Identifier);
             Assert.Empty(merged.PerMarketCategories[2].CategoryList);
+
+            var noServerData = (NewsPersonalizedDataModel)Resolver.ResolveSyncEnabledConflicts(null, null, null);
+            Assert.Equal("business", noServerData.PerMarketCategories.Single(c => c.Market == "en-gb").CategoryList.Single().Identifier);
             Assert.Throws<InvalidDomainException>(() => Resolver.ResolveSyncEnabledConflicts(null, null, new OtherDomain()));
         }
     }

@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Stubs;
 using ValmeTec.Phone.Common;
+using ValmeTec.Phone.Common.Providers;
 using ValmeTec.Phone.Common.Resources;
 using ValmeTec.Phone.Common.Utils;
 using ValmeTec.Phone.Common.ViewModels;
 using ValmeTec.Phone.NewsApp;
+using ValmeTec.Phone.NewsApp.Providers;
 using ValmeTec.Phone.NewsApp.Resources;
 using ValmeTec.Phone.NewsApp.ViewModels;
 using Xunit;
@@ -58,6 +62,41 @@ namespace NewsApp.Tests.App
             Assert.Equal(8, panel.EntityGroups.Single().Items.Count);
 
             Assert.Equal(PanelState.Empty, OpenTopicsPanel(null).State);
+
+            // A provider that gives no list: at first the panel is empty, later it keeps the topics it had.
+            var provider = new GivenTopics();
+            var own = TopicsGroupedListPanels.Create(provider);
+            PhoneDevice.OnUiThread(own.PanelLoad);
+            Assert.True(PhoneDevice.WaitFor(() => own.State == PanelState.Empty));
+            provider.Topics = new List<Topic> { new Topic("Storm", null), new Topic("Mars", null) };
+            Tap(own.PanelRefreshCommand);
+            Assert.True(PhoneDevice.WaitFor(() => own.State == PanelState.Normal));
+            provider.Topics = null;
+            Tap(own.PanelRefreshCommand);
+            Assert.True(PhoneDevice.WaitFor(() => own.State != PanelState.Loading));
+            Assert.Equal(new[] { 4, 2 }, own.EntityGroups.Select(group => group.Items.Count));
+        }
+
+        private class GivenTopics : ITopicsPanelProvider
+        {
+            public List<Topic> Topics { get; set; }
+
+            public Task<List<Topic>> GetTopics(INavigationService navigation, NetworkOptions networkOptions)
+            {
+                return Task.FromResult(Topics);
+            }
+        }
+
+        /// <summary>Suggestions that come when the test gives them.</summary>
+        private class SlowSuggestions : IQuerySuggestionsProvider<string>
+        {
+            public Dictionary<string, TaskCompletionSource<List<string>>> Lookups { get; } = new Dictionary<string, TaskCompletionSource<List<string>>>();
+
+            public Task<List<string>> GetSuggestions(string query, NetworkOptions networkOptions)
+            {
+                Lookups[query] = new TaskCompletionSource<List<string>>();
+                return Lookups[query].Task;
+            }
         }
 
         [Fact]
@@ -156,6 +195,15 @@ namespace NewsApp.Tests.App
             search.PopulateSearchBox.Execute("zz");
             Assert.True(PhoneDevice.WaitFor(() => search.IsEmptySearchResultsSet));
             Assert.Empty(search.Suggestions);
+
+            // The lookup of "ma" ends after that of "mar", typed next.
+            var slow = new SlowSuggestions();
+            var typing = new TopicSearch(slow, null, false);
+            typing.PopulateSearchBox.Execute("ma");
+            typing.PopulateSearchBox.Execute("mar");
+            slow.Lookups["mar"].SetResult(new List<string> { "Mars" });
+            slow.Lookups["ma"].SetResult(new List<string> { "Madrid" });
+            Assert.Equal("Mars", typing.Suggestions.Single().Name);
 
             PhoneDevice.OnUiThread(() => search.TapEnterKey.Execute("  "));
             Assert.Equal("/Pages/TopicsSearch.xaml?mode=search", Frame.CurrentSource.OriginalString);

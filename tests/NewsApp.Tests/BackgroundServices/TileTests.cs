@@ -89,6 +89,12 @@ namespace NewsApp.Tests.BackgroundServices
             Assert.Equal("/Assets/Tiles/FlipCycleTileMedium.png", data.BackBackgroundImage.ToString());
             Assert.Equal("/Assets/Tiles/FlipCycleTileLarge.png", data.WideBackBackgroundImage.ToString());
             Assert.Equal(string.Empty, data.WideBackContent);
+
+            // A secondary tile whose uri is stored encoded.
+            var encoded = Convert.ToBase64String(Encoding.Unicode.GetBytes("/Pages/Topic.xaml?tileId=sports"));
+            ShellTile.Create(new Uri("/" + Uri.EscapeDataString(encoded) + Management.TileUpdateHelper.ContextStr, UriKind.Relative), new CycleTileData());
+            Management.TileUpdateHelper.SetDefaultTile("sports", Management.TileTemplateType.FLIP);
+            Assert.Equal(data.BackgroundImage, ((FlipTileData)ShellTile.ActiveTiles.Last().Data).BackgroundImage);
         }
 
         [Fact]
@@ -126,6 +132,8 @@ namespace NewsApp.Tests.BackgroundServices
             {
                 return new[]
                 {
+                    // Its tile is not pinned (any more).
+                    new Management.TileUpdateData { TileId = "africa", TileTemplateType = Management.TileTemplateType.FLIP, TileInfo = new Management.FlipTileDataWrapper { Title = "Africa" } },
                     new Management.TileUpdateData
                     {
                         TileId = "world",
@@ -152,6 +160,9 @@ namespace NewsApp.Tests.BackgroundServices
         [Fact]
         public void SettingsCachedFlipAndCyclicTilesAreRenderedCachedAndRebuiltOfflineWithoutExpiredImages()
         {
+            // A tile with no data from the provider nor in the cache, and an id that holds "world".
+            ShellTile.Create(new Uri("/MainPage.xaml?tileId=worldcup", UriKind.Relative), new CycleTileData { Title = "World cup" });
+            var worldCup = ShellTile.ActiveTiles.Last();
             ShellTile.Create(new Uri("/MainPage.xaml?tileId=world", UriKind.Relative), new CycleTileData());
             var world = ShellTile.ActiveTiles.Last();
             new Management.TileUpdateTaskHandler().OnUpdate(new SettingsCachedTiles());
@@ -166,6 +177,7 @@ namespace NewsApp.Tests.BackgroundServices
             Assert.Equal(new[] { new Uri("isostore:/Shared/ShellContent/world/world0.jpg"), new Uri("isostore:/Shared/ShellContent/world/world1.jpg") }, cycle.CycleImages);
             Assert.Equal(new Uri("isostore:/Shared/ShellContent/world/small.jpg"), cycle.SmallBackgroundImage);
             Assert.Equal(159, ReadJpeg("/Shared/ShellContent/world/small.jpg").PixelWidth);
+            Assert.Equal("World cup", worldCup.Data.Title);
 
             TestSupport.PrimaryTile.Update(null);
             world.Update(null);
@@ -176,6 +188,7 @@ namespace NewsApp.Tests.BackgroundServices
             Assert.Equal("Rates hold", offline.BackContent);
             Assert.Equal(online.BackgroundImage, offline.BackgroundImage);
             Assert.Equal(cycle.CycleImages, ((CycleTileData)world.Data).CycleImages);
+            Assert.Equal("World cup", worldCup.Data.Title);
         }
 
         private static UIElementInfo Image(string fileName, int width, int hoursToExpiry)
@@ -214,6 +227,9 @@ namespace NewsApp.Tests.BackgroundServices
         [Fact]
         public void FileCachedFlipAndCyclicTilesAreRenderedCachedAndRefreshedOffline()
         {
+            // A tile with no data from the provider nor in the cache, and an id that holds "sports".
+            ShellTile.Create(new Uri("/MainPage.xaml?tileId=sportsnews", UriKind.Relative), new CycleTileData { Title = "Sports news" });
+            var sportsNews = ShellTile.ActiveTiles.Last();
             ShellTile.Create(new Uri("/MainPage.xaml?tileId=sports", UriKind.Relative), new CycleTileData());
             var sports = ShellTile.ActiveTiles.Last();
             var provider = new FileCachedTiles { Online = true };
@@ -228,6 +244,7 @@ namespace NewsApp.Tests.BackgroundServices
             var cycle = (CycleTileData)sports.Data;
             Assert.Equal(new[] { new Uri("isostore:/Shared/ShellContent/TILES/sports0.jpg") }, cycle.CycleImages);
             Assert.Equal(new Uri("isostore:/Shared/ShellContent/TILES/small.jpg"), cycle.SmallBackgroundImage);
+            Assert.Equal("Sports news", sportsNews.Data.Title);
             var cache = IsolatedStorageHelper.ReadObjectFromFile<Dictionary<string, Mgmt.TileDataWrapper>>(Mgmt.TileConfigConstants.TileCacheFile);
             Assert.IsType<Mgmt.FlipTileDataWrapper>(cache[Mgmt.TileConfigConstants.PrimaryTileId]);
             Assert.Equal(2, ((Mgmt.CyclicTileDataWrapper)cache["sports"]).ImageInfos.Count());
@@ -243,6 +260,15 @@ namespace NewsApp.Tests.BackgroundServices
             Assert.Equal("Headlines", TestSupport.PrimaryTile.Data.Title);
             Assert.Equal(cycle.CycleImages, ((CycleTileData)sports.Data).CycleImages);
             Assert.Equal(cycle.SmallBackgroundImage, ((CycleTileData)sports.Data).SmallBackgroundImage);
+            Assert.Equal("Sports news", sportsNews.Data.Title);
+
+            // Without a provider every tile is refreshed from the cache.
+            TestSupport.PrimaryTile.Update(null);
+            sports.Update(null);
+            new Mgmt.TileUpdateTaskHandler().OnUpdate(new Mgmt.TileImageConfig(), null);
+
+            Assert.Equal("Headlines", TestSupport.PrimaryTile.Data.Title);
+            Assert.Equal(cycle.CycleImages, ((CycleTileData)sports.Data).CycleImages);
         }
     }
 }
