@@ -97,8 +97,7 @@ namespace BackgroundServices.TileMgmt
         {
             TileDataWrapper tileDataWrapper = null;
 
-            // This read does not take the mutex; a null result from the read (an empty or unreadable
-            // file) gives no wrapper.
+            // A null result from the read (an empty or unreadable file) gives no wrapper.
             var tileCacheFile = IsolatedStorageHelper.ReadObjectFromFile<
                 Dictionary<string, TileDataWrapper>>(TileConfigConstants.TileCacheFile, TileConfigConstants.TileCacheMutexName);
 
