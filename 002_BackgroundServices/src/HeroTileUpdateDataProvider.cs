@@ -246,6 +246,7 @@ namespace BackgroundServices
                 evt.Set();
             });
             evt.WaitOne();
+            evt.Dispose();
 
             try
             {

@@ -50,6 +50,7 @@ namespace BackgroundServices.LockScreenManagement
                         // If the dispatcher delegate throws before Set, this wait never returns;
                         // GetLockImageUri catches its own exceptions after the first null check.
                         evt.WaitOne();              
+                        evt.Dispose();
 
                         var memory = DeviceStatus.ApplicationPeakMemoryUsage;                       
 

@@ -14,10 +14,13 @@ namespace BackgroundServices.TileManagement
     {
         public void UpdateTile(string tileId, string imageFilePath)
         {
-            // Matches the first tile whose navigation URI contains tileId as a substring, so one
-            // id that is a prefix of another can pick the wrong tile. First throws when no tile
-            // matches.
-            var tile = ShellTile.ActiveTiles.First(x => x.NavigationUri.ToString().Contains(tileId));
+            // Matches the tile whose navigation URI holds tileId as its tileId; a tile that is no
+            // longer pinned is not found and nothing is updated.
+            var tile = ShellTile.ActiveTiles.FirstOrDefault(x => tileId.Equals(TileManager.ExtractTileId(x.NavigationUri)));
+            if (tile == null)
+            {
+                return;
+            }
 
             CycleTileData tileData = new CycleTileData
             {

@@ -174,6 +174,7 @@ namespace BackgroundServices.TileManagement
                 }
             });
             evt.WaitOne();
+            evt.Dispose();
 
             return writtenSuccesfully;
         }

@@ -29,10 +29,10 @@ namespace BackgroundServices.TileMgmt
         {
             IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
             // The file is created only where it does not exist yet, so the entries that the app or
-            // the agent stored survive a process start; the returned stream is not closed here.
+            // the agent stored survive a process start; the stream it returns is closed at once.
             if (!isolatedStorageFile.FileExists(TileConfigConstants.TileCacheFile))
             {
-                isolatedStorageFile.CreateFile(TileConfigConstants.TileCacheFile);
+                isolatedStorageFile.CreateFile(TileConfigConstants.TileCacheFile).Dispose();
             }
         }
 
@@ -90,6 +90,7 @@ namespace BackgroundServices.TileMgmt
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Dispose();
             }
         }
 

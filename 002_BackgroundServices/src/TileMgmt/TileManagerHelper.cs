@@ -136,6 +136,7 @@ namespace BackgroundServices.TileMgmt
             // Deadlocks if called from the UI thread itself, because the queued work cannot run
             // while it waits.
             wait.WaitOne();
+            wait.Dispose();
         }
 
         private TileDataWrapper SaveCyclicTileUIElementsAsJpegToDisk(TileUpdateData tileUpdateData)

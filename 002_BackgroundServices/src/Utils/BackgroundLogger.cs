@@ -57,18 +57,27 @@ namespace BackgroundServices.Utils
         {
         }
 
+        [ThreadStatic]
+        static bool gettingDeviceUUID;
+
         /// <summary>
         /// Creates a per-device ID on first use and persists it, so later calls return the same
         /// value. Access is guarded by the named mutex "BG_UUID" (a mutex name
-        /// cannot hold the file's '/').
+        /// cannot hold the file's '/'). A failed read or write of the ID file is logged through
+        /// OnException, which asks for the ID again; that inner call gives an empty ID.
         /// </summary>
         private static string GetDeviceUUID()
         {
+            if (gettingDeviceUUID)
+            {
+                return string.Empty;
+            }
+
+            gettingDeviceUUID = true;
             var filename = "/Shared/BG_UUID.txt";
             var uuid = string.Empty;
 
-            var isf = IsolatedStorageFile.GetUserStoreForApplication();
-            if (isf.FileExists(filename))
+            if (IsolatedStorageHelper.IsFileExist(filename))
             {
                 uuid = IsolatedStorageHelper.ReadObjectFromFile<string>(filename, "BG_UUID");
             }
@@ -80,6 +89,7 @@ namespace BackgroundServices.Utils
                 IsolatedStorageHelper.WriteObjectToFile<string>(filename, uuid, "BG_UUID");
             }
 
+            gettingDeviceUUID = false;
             return uuid;
         }
     }

@@ -85,8 +85,8 @@ namespace BackgroundServices.Utils
         }
 
         /// <summary>
-        /// Returns an empty string when there is no query string or the key is absent. The first
-        /// match wins, and values are not unescaped.
+        /// Returns an empty string when there is no query string, the key is absent or it has no
+        /// value. The first match wins, and values are not unescaped.
         /// </summary>
         public static string ExtractValueForKey(Uri uri, string param)
         {
@@ -104,8 +104,7 @@ namespace BackgroundServices.Utils
                 var keyValue = pair.Split('=');
                 if (keyValue[0].Equals(param))
                 {
-                    // A pair with no '=' throws here, because keyValue has only one element.
-                    var value = keyValue[1];
+                    var value = keyValue.Length > 1 ? keyValue[1] : string.Empty;
                     return value;
                 }
             }

@@ -64,7 +64,10 @@ namespace BackgroundServices.Utils
             finally
             {
                 if (mutex != null)
+                {
                     mutex.ReleaseMutex();
+                    mutex.Dispose();
+                }
             }
         }
 
@@ -133,7 +136,10 @@ namespace BackgroundServices.Utils
             finally
             {
                 if (mutex != null)
+                {
                     mutex.ReleaseMutex();
+                    mutex.Dispose();
+                }
             }
 
             // Return the requested object to the caller.

@@ -105,10 +105,11 @@ namespace BackgroundServices.Utils
                 var req = (HttpWebRequest)callbackResult.AsyncState;
 
                 var res = (HttpWebResponse)req.EndGetResponse(callbackResult);
-                // A status other than OK leaves the result null. The finally block still signals
-                // the waiting thread.
+                // A status other than OK closes the response and leaves the result null. The
+                // finally block still signals the waiting thread.
                 if (res.StatusCode != HttpStatusCode.OK)
                 {
+                    res.Close();
                     return;
                 }
 
@@ -137,6 +138,7 @@ namespace BackgroundServices.Utils
                 var res = (HttpWebResponse)req.EndGetResponse(callbackResult);
                 if (res.StatusCode != HttpStatusCode.OK)
                 {
+                    res.Close();
                     return;
                 }
 

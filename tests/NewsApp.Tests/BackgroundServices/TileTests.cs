@@ -269,6 +269,13 @@ namespace NewsApp.Tests.BackgroundServices
 
             Assert.Equal("Headlines", TestSupport.PrimaryTile.Data.Title);
             Assert.Equal(cycle.CycleImages, ((CycleTileData)sports.Data).CycleImages);
+
+            // A cache file that holds nothing yet, as a new store's first start leaves it: the tiles keep what they show.
+            IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(Mgmt.TileConfigConstants.TileCacheFile);
+            Activator.CreateInstance(typeof(Mgmt.TileCacheManager), true);
+            new Mgmt.TileUpdateTaskHandler().OnUpdate(new Mgmt.TileImageConfig(), null);
+
+            Assert.Equal("Headlines", TestSupport.PrimaryTile.Data.Title);
         }
     }
 }

@@ -50,6 +50,26 @@ namespace NewsApp.Tests.BackgroundServices
         }
 
         [Fact]
+        public void AnExceptionIsLoggedWhenTheDeviceIdFileCannotBeWrittenOrRead()
+        {
+            var idFile = IsolatedStorageFile.FullPath("/Shared/BG_UUID.txt");
+            File.Delete(idFile);
+
+            // A folder where the ID file goes: writing the ID fails.
+            Directory.CreateDirectory(idFile);
+            BackgroundLogger.OnException(new InvalidOperationException());
+            Directory.Delete(idFile);
+
+            // An ID file that is not an ID: reading it fails.
+            File.WriteAllText(idFile, "not an id");
+            BackgroundLogger.OnException(new InvalidOperationException());
+            File.Delete(idFile);
+
+            BackgroundLogger.OnException(new InvalidOperationException());
+            Assert.NotEmpty(IsolatedStorageHelper.ReadObjectFromFile<string>("/Shared/BG_UUID.txt"));
+        }
+
+        [Fact]
         public void TileHttpHelperGivesContentAndMaxAge()
         {
             var response = TileHTTPHelper.GetAsync(TestSupport.FeedUrl("hero.json")).Result;
