@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Threading;
-using System.IO.IsolatedStorage;
 using System.Runtime.CompilerServices;
 using Microsoft.Phone.Info;
 using System.Windows;
