@@ -7,7 +7,6 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using BackgroundServices.Utils;
 using System.Threading;
-using Microsoft.Phone.Info;
 
 namespace BackgroundServices.LockScreenManagement
 {
@@ -51,8 +50,6 @@ namespace BackgroundServices.LockScreenManagement
                         // GetLockImageUri catches its own exceptions after the first null check.
                         evt.WaitOne();              
                         evt.Dispose();
-
-                        var memory = DeviceStatus.ApplicationPeakMemoryUsage;                       
 
                        BackgroundLogger.LogMemory("Lockscreen after");
                     }

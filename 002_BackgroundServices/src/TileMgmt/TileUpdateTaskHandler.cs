@@ -1,4 +1,3 @@
-using Microsoft.Phone.Info;
 using BackgroundServices.Utils;
 
 namespace BackgroundServices.TileMgmt
@@ -19,12 +18,10 @@ namespace BackgroundServices.TileMgmt
 
             tileManager.UpdatePrimaryTile();
 
-            var memory = DeviceStatus.ApplicationPeakMemoryUsage;
             BackgroundLogger.LogMemory("Primary");
 
             tileManager.UpdateSecondaryTiles();
 
-            memory = DeviceStatus.ApplicationPeakMemoryUsage;
             BackgroundLogger.LogMemory("Secondary");
         }
     }

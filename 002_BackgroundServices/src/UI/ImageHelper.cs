@@ -27,8 +27,6 @@ namespace BackgroundServices.UI
             {
                 try
                 {
-
-                    var memory = Microsoft.Phone.Info.DeviceStatus.ApplicationCurrentMemoryUsage;
                     // The size is truncated to int, so a width of 173.9 gives a 173-pixel bitmap.
                     WriteableBitmap image = new WriteableBitmap((int)uiElementInfo.Size.Width, (int)uiElementInfo.Size.Height);
 
