@@ -112,13 +112,12 @@ namespace ValmeTec.Phone.NewsApp.ViewModels
                 // runs; the results of a query typed over before they came are dropped.
                 this.IsSearchResultsSet = false;
                 this.lastQuery = query;
-                List<Topic> suggestedTopics = await this.GetAutosuggestResults(query);
+                List<Topic> filterTopics = await this.GetAutosuggestResults(query);
                 if (query != this.lastQuery)
                 {
                     return;
                 }
 
-                List<Topic> filterTopics = suggestedTopics;
                 // Caps the list at five suggestions; seven results give count 5, three give count
                 // 3, none give count 0.
                 int count = filterTopics.Count > 5 ? 5 : filterTopics.Count;

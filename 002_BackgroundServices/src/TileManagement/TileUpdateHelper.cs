@@ -58,8 +58,7 @@ namespace BackgroundServices.TileManagement
         {
             // Expects Base64 of UTF-16 (Encoding.Unicode) text; other encodings decode to garbage.
             byte[] encodedDataAsBytes = Convert.FromBase64String(encodedData);
-            string returnValue = Encoding.Unicode.GetString(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
-            return returnValue;
+            return Encoding.Unicode.GetString(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
         }
         /// <summary>
         /// Returns the decoded relative URI when the marker is present, otherwise, or on any
@@ -76,12 +75,10 @@ namespace BackgroundServices.TileManagement
                     // removes the marker, leaving only Base64.
                     uriString = uriString.Substring(1);
                     uriString = uriString.Replace(ContextStr, string.Empty);
-                    string returnString = DecodeFrom64(uriString);
-                    Uri realUri = new Uri(returnString, UriKind.Relative);
-                    return realUri;
+                    return new Uri(DecodeFrom64(uriString), UriKind.Relative);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             { }
 
             return encodedUri;

@@ -195,11 +195,10 @@ namespace BackgroundServices.TileMgmt
         /// Same expiry rule as flip images: each cycle image is kept only while now is strictly
         /// before ExpiresAt.
         /// </summary>
-        private CycleTileData GetUnexpiredCyclicTileData(CyclicTileDataWrapper tileDataWrapper)
+        private CycleTileData GetUnexpiredCyclicTileData(CyclicTileDataWrapper cyclicTileDataWrapper)
         {
             CycleTileData cycleTileData = new CycleTileData();
 
-            CyclicTileDataWrapper cyclicTileDataWrapper = tileDataWrapper;
             cycleTileData.Title = cyclicTileDataWrapper.Title;
             cycleTileData.Count = cyclicTileDataWrapper.Count;
 

@@ -104,8 +104,7 @@ namespace BackgroundServices.Utils
                 var keyValue = pair.Split('=');
                 if (keyValue[0].Equals(param))
                 {
-                    var value = keyValue.Length > 1 ? keyValue[1] : string.Empty;
-                    return value;
+                    return keyValue.Length > 1 ? keyValue[1] : string.Empty;
                 }
             }
 

@@ -27,10 +27,7 @@ namespace BackgroundServices.Utils
             TileHTTPHelper.httpClient = new HttpClient(clientHandler);
             }
 
-            HttpResponseMessage httpResponseMessage = 
-                await TileHTTPHelper.httpClient.GetAsync(dataSourceUrl);
-
-            return httpResponseMessage;
+            return await TileHTTPHelper.httpClient.GetAsync(dataSourceUrl);
         }
 
         public static byte[] GetContentAsByteAsync(HttpResponseMessage httpResponseMessage)
@@ -59,9 +56,7 @@ namespace BackgroundServices.Utils
         {
             var httpHeaders = tileHTTPResponseMessage.Headers;
             var cacheControl = httpHeaders.CacheControl;
-            TimeSpan? ttl = cacheControl == null ? null : cacheControl.MaxAge;
-
-            return ttl;
+            return cacheControl == null ? null : cacheControl.MaxAge;
         }
     }
 }
