@@ -21,13 +21,13 @@ namespace BackgroundServices
         /// Gets or sets the absolute uri of the wide tile image.
         /// </summary>
         [DataMember(Name = "wideImage")]
-        public string ImageUri1 { get; set; }
+        public string WideImageUri { get; set; }
 
         /// <summary>
         /// Gets or sets the absolute uri of the medium tile image.
         /// </summary>
         [DataMember(Name = "mediumImage")]
-        public string ImageUri2 { get; set; }
+        public string MediumImageUri { get; set; }
 
         /// <summary>
         /// Reads the hero feed's JSON; throws when it is not JSON of that shape.

@@ -139,8 +139,8 @@ namespace BackgroundServices
                     BackContent = string.Empty,
                     Count = 0,
                     WideBackContent = cmsTileData.Headline,
-                    WideBackgroundImage = new Uri(cmsTileData.ImageUri1, UriKind.Absolute),
-                    BackgroundImage = new Uri(cmsTileData.ImageUri2, UriKind.Absolute),
+                    WideBackgroundImage = new Uri(cmsTileData.WideImageUri, UriKind.Absolute),
+                    BackgroundImage = new Uri(cmsTileData.MediumImageUri, UriKind.Absolute),
                 };
 
                 if (TileType.SECONDARY == tileType)
