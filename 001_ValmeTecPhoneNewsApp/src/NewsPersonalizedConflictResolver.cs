@@ -146,11 +146,11 @@ namespace ValmeTec.Phone.NewsApp
                 foreach (var item in serverList)
                 {
                     var key = keyFunc(item);
-                    T dummy;
+                    T localItem;
 
                     // Items only on the server are added as they are, deleted or not, so the
                     // merged set is the union of both sides keyed case-insensitively.
-                    if (!localItems.TryGetValue(key, out dummy))
+                    if (!localItems.TryGetValue(key, out localItem))
                     {
                         // did not exist locally
                         localItems[key] = item;
@@ -172,7 +172,7 @@ namespace ValmeTec.Phone.NewsApp
                             // Only the unknown fields of the server item are copied onto the local
                             // model; every known field keeps the local value, so local edits win
                             // over the server for items present on both sides.
-                            dummy.UnknownFields = item.UnknownFields;
+                            localItem.UnknownFields = item.UnknownFields;
                         }
                     }
                 }
@@ -232,7 +232,7 @@ namespace ValmeTec.Phone.NewsApp
             // Until one download has been written locally, the remote data is returned unchanged
             // so the first sync does not overwrite the cloud with local defaults. This can return
             // null when remoteData was null.
-            var isDataSyncedOnce = settings.GetValueOrDefault("IsRoamingDataSyncedOnce", false);
+            var isDataSyncedOnce = settings.GetValueOrDefault(Constants.IsRoamingDataSyncedOnce, false);
             if (!isDataSyncedOnce)
             {
                 return remoteData;
@@ -316,7 +316,7 @@ namespace ValmeTec.Phone.NewsApp
             var settings = ApplicationService.Container.Resolve<ISettingsManager>();
             // The flag is set before the early returns, so even an empty or new download enables
             // uploading from local data afterwards.
-            settings.AddOrUpdateValue("IsRoamingDataSyncedOnce", true); // the Data sync has been done at least once, so store this flag
+            settings.AddOrUpdateValue(Constants.IsRoamingDataSyncedOnce, true); // the Data sync has been done at least once, so store this flag
 
             // An empty download leaves local settings untouched and raises no ResolveComplete.
             if ((newSchemaToReturn.PerMarketCategories == null || newSchemaToReturn.PerMarketCategories.Count == 0) 
@@ -457,8 +457,8 @@ namespace ValmeTec.Phone.NewsApp
             setting.ResetFre("NewsSources");
             // Clearing this flag makes the next ResolveFromLocal return the remote data unchanged
             // instead of uploading local data.
-            setting.Remove("IsRoamingDataSyncedOnce"); 
-            setting.Remove("BingNewsCustomSourcesHiddenItems"); 
+            setting.Remove(Constants.IsRoamingDataSyncedOnce); 
+            setting.Remove(Constants.BingNewsCustomSourcesHiddenItems); 
         }
 
         /// <summary>
