@@ -15,6 +15,7 @@ using Platform;
 using System.Windows.Controls;
 using Platform.Globalization;
 using Platform.Diagnostics;
+using BackgroundServices;
 
 namespace ValmeTec.Phone.NewsApp
 {
@@ -91,7 +92,7 @@ namespace ValmeTec.Phone.NewsApp
             // version an upgrade wrote.
             if (settings.IsFRE("NewsSources"))
             {
-                settings.AddOrUpdateValue("SettingsVersion", "2.0");
+                settings.AddOrUpdateValue(Constants.SettingsVersion, Constants.SettingsVersion2_0);
             }
 
             if (!AppUpgrade.IsAppUpgraded())
@@ -116,8 +117,8 @@ namespace ValmeTec.Phone.NewsApp
             {
                 // The key spelling must stay exactly as it is, or existing stored values would no
                 // longer be found.
-                var disabled = settings.GetValueOrDefault<bool>("AGENT-DISABED", false);
-                var previousMarket = settings.GetValueOrDefault<string>("AGENT-MARKET", "");
+                var disabled = settings.GetValueOrDefault<bool>(BackgroundServiceConstants.DisableAgentSettingName, false);
+                var previousMarket = settings.GetValueOrDefault<string>(BackgroundServiceConstants.AgentMarketSettingName, "");
                 var currentMarket = Marketization.GetCurrentMarket();
 
                 // The periodic task is kept unless the agent was disabled and the market is
@@ -136,7 +137,7 @@ namespace ValmeTec.Phone.NewsApp
                 var localSettings = ApplicationRoot.Container.Resolve<ISettingsManager>();
                 // The current market is stored on every launch, so the next launch only sees a
                 // change if the market moves again.
-                localSettings.AddOrUpdateValue("AGENT-MARKET", currentMarket.ToLowerInvariant());
+                localSettings.AddOrUpdateValue(BackgroundServiceConstants.AgentMarketSettingName, currentMarket.ToLowerInvariant());
             });
 
             InstrumentationService.CategoryCode = "APXPN01";

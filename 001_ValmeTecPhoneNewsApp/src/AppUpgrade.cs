@@ -51,7 +51,7 @@ namespace ValmeTec.Phone.NewsApp
 
             // The flag is set before the conversions run, so it stays set even if the steps below
             // fail partway.
-            settingsManager.AddOrUpdateValue("IsNewsClusterUpgradeNeeded", true);
+            settingsManager.AddOrUpdateValue(Constants.IsNewsClusterUpgradeNeeded, true);
 
             AppUpgrade.UpgradeTopics(settingsManager);
 

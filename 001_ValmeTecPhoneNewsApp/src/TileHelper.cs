@@ -60,9 +60,9 @@ namespace ValmeTec.Phone.NewsApp
 
                     // These values are written before the tile is created, so they are stored even
                     // when tile creation throws below.
-                    settings.AddOrUpdateValue("AGENT-LIVETILEURL", source);
-                    settings.AddOrUpdateValue("AGENT-APPTTILE", AppResources.ApplicationTitle);
-                    settings.AddOrUpdateValue("AGENT-DISABED", false);
+                    settings.AddOrUpdateValue(BackgroundServiceConstants.LiveTileUrlSettingName, source);
+                    settings.AddOrUpdateValue(BackgroundServiceConstants.AppTileSettingName, AppResources.ApplicationTitle);
+                    settings.AddOrUpdateValue(BackgroundServiceConstants.DisableAgentSettingName, false);
 
                     try
                     {
@@ -91,7 +91,7 @@ namespace ValmeTec.Phone.NewsApp
             ISettingsManager settings = ApplicationRoot.Container.Resolve<ISettingsManager>();
             // The disabled flag is set before the task is removed, so the flag is stored even if
             // removal throws.
-            settings.AddOrUpdateValue("AGENT-DISABED", true);
+            settings.AddOrUpdateValue(BackgroundServiceConstants.DisableAgentSettingName, true);
 
             ManagementService msvc = new ManagementService();
             msvc.Remove(taskName);

@@ -99,7 +99,7 @@ namespace ValmeTec.Phone.NewsApp.Providers
         protected override bool MigrateClustersForUpgrade(IEnumerable<EntityListPanel> items, ISettingsManager settings)
         {
             bool isNewsClusterUpgradeNeeded = false;
-            if (settings != null && settings.TryGetValue("IsNewsClusterUpgradeNeeded", out isNewsClusterUpgradeNeeded))
+            if (settings != null && settings.TryGetValue(Constants.IsNewsClusterUpgradeNeeded, out isNewsClusterUpgradeNeeded))
             {
                 if (isNewsClusterUpgradeNeeded)
                 {
@@ -174,7 +174,7 @@ namespace ValmeTec.Phone.NewsApp.Providers
                     }
                     finally
                     {
-                        settings.Remove("IsNewsClusterUpgradeNeeded");
+                        settings.Remove(Constants.IsNewsClusterUpgradeNeeded);
                     }
                 }
             }
